@@ -1,0 +1,16 @@
+using System.Diagnostics.CodeAnalysis;
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using TalroRio.Horizon.Client.ViewModels.Game;
+using TalroRio.Horizon.Client.Views.Client;
+using TalroRio.Horizon.Client.Views.Server;
+
+namespace TalroRio.Horizon.Client.Views.Game;
+
+public partial class GameView : UserControl
+{
+	public GameView()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,7 @@
+namespace TalroRio.Horizon.Domain.Interfaces.Launcher
+{
+    public interface IRegistrationService
+    {
+        void ShowRegistrationWindow();
+    }
+}
