@@ -40,7 +40,7 @@ namespace TalroRio
             Worker.EnqueueTask(CheckForLauncherUpdates);
             Worker.EnqueueTask(CheckForClientUpdates);
             Worker.EnqueueTask(LoadPosts);
-            Worker.PerformNextTask();
+            Worker.PerformNextTask(null, null);
             Worker.EnqueueTask(LoadPosts);
         }
 
@@ -419,7 +419,7 @@ namespace TalroRio
             {
                 ExceptionManager.LogException(x);
                 UpdateLabels(PingLabel2, "N/A");
-                UpdateLabels(StatusLabel, "N/A");
+                UpdateLabels(StatusOnline, "N/A");
             }
         }
         #endregion
@@ -429,6 +429,7 @@ namespace TalroRio
             SetButtons(ButtonType.News);
             Settings.GetNews();
             Settings.GetNotes();
+            Dispatcher.Invoke(() => { NewsBox.ItemsSource = Settings.Posts; NotesBox.ItemsSource = Settings.Notes; });
         }
         #endregion
         #region Progress Controls

@@ -11,7 +11,7 @@ internal static class NewsMappingExtensions
           dto.Status,
           dto.Title,
           dto.Body,
-          Enum.TryParse<NewsType>( dto.Type, out var t ) ? t : NewsType.Discord,
+          Enum.TryParse<NewsType>( dto.Type, out var t ) ? t : NewsType.unknown,
           dto.CommitHash,
           dto.Author,
           dto.Date,

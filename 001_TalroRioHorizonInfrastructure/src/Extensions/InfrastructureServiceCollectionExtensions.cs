@@ -95,14 +95,14 @@ public static class InfrastructureServiceCollectionExtensions
     services.AddSingleton<IThemeService, ThemeService>();
 
     // Built with a factory because the constructor takes plain settings besides the logger: ';'
-    // starts a comment, duplicate keys are allowed, and values are trimmed.
+    // starts a comment, duplicate keys are allowed, duplicate sections and invalid lines are skipped.
     services.AddSingleton( sp =>
                                new IniParserService(
                                                     ';',
                                                     allowDuplicateKeys: true,
-                                                    detectInlineComments: false,
-                                                    autoTrimValues: true,
-                                                    trimLeadingWhitespace: true,
+                                                    allowDuplicateSections: false,
+                                                    skipDuplicateSections: true,
+                                                    skipInvalidLines: true,
                                                     sp.GetRequiredService<ILoggingService>()
                                                    )
                          );

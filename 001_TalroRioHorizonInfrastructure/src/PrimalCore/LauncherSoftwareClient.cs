@@ -134,7 +134,7 @@ internal class LauncherSoftwareClient : ISoftwareClient
 
             _logger.LogWarning("UPD", $"LOCAL TEST MODE: Copying local file instead of downloading: {testFilePath}");
             _progressService.ReportProgress(new ProgressInfo(
-                Task: $"{progressName} Downloading update (TEST)",
+                Operation: $"{progressName} Downloading update (TEST)",
                 PercentComplete: 0
             ));
 
@@ -153,7 +153,7 @@ internal class LauncherSoftwareClient : ISoftwareClient
 
                 var percent = (float)totalBytesRead / updateInfo.FileSize * 100;
                 _progressService.ReportProgress(new ProgressInfo(
-                    Task: $"{progressName} Downloading update (TEST)",
+                    Operation: $"{progressName} Downloading update (TEST)",
                     PercentComplete: percent
                 ));
 
@@ -163,7 +163,7 @@ internal class LauncherSoftwareClient : ISoftwareClient
 
             _logger.LogWarning("UPD", $"LOCAL TEST MODE: File copy completed.");
             _progressService.ReportProgress(new ProgressInfo(
-                Task: $"{progressName} Download complete",
+                Operation: $"{progressName} Download complete",
                 PercentComplete: 100
             ));
 
@@ -187,7 +187,7 @@ internal class LauncherSoftwareClient : ISoftwareClient
         {
             _logger.LogInfo("UPD", $"Starting download of launcher update: {updateInfo.FileName}");
             _progressService.ReportProgress(new ProgressInfo(
-                Task: $"{progressName} Downloading update",
+                Operation: $"{progressName} Downloading update",
                 PercentComplete: 0
             ));
 
@@ -211,7 +211,7 @@ internal class LauncherSoftwareClient : ISoftwareClient
                 {
                     var percent = (float)totalBytesRead / updateInfo.FileSize * 100;
                     _progressService.ReportProgress(new ProgressInfo(
-                        Task: $"{progressName} Downloading update",
+                        Operation: $"{progressName} Downloading update",
                         PercentComplete: percent
                     ));
                     lastReportTime = now;
@@ -219,7 +219,7 @@ internal class LauncherSoftwareClient : ISoftwareClient
             }
 
             _progressService.ReportProgress(new ProgressInfo(
-                Task: $"{progressName} Download complete",
+                Operation: $"{progressName} Download complete",
                 PercentComplete: 100
             ));
 

@@ -32,7 +32,7 @@ internal class PrimalNewsClient : INewsClient
 
                 return newsResponse.Data
                     .Select((NewsDto news) => news.ToDomain())
-                    .Where((PrimalNews n) => n.Type != NewsType.Features && n.Status == "published") // Only non-featured published news
+                    .Where((PrimalNews n) => n.Type != NewsType.feature && n.Status == "published") // Only non-featured published news
                     .Take(7) // Max 7 main news items
                     .ToList();
             }
@@ -101,7 +101,7 @@ internal class PrimalNewsClient : INewsClient
 
                 return featuredResponse.Data
                     .Select((NewsDto news) => news.ToDomain())
-                    .Where((PrimalNews n) => n.Type == NewsType.Features && n.Status == "published")
+                    .Where((PrimalNews n) => n.Type == NewsType.feature && n.Status == "published")
                     .ToList();
             }
             catch (System.IO.IOException ioEx)
@@ -167,7 +167,7 @@ internal class PrimalNewsClient : INewsClient
 
             return newsResponse.Data
                 .Select((NewsDto news) => news.ToDomain())
-                .Where((PrimalNews n) => n.Type == NewsType.Launcher && n.Status == "published")
+                .Where((PrimalNews n) => n.Type == NewsType.launcher && n.Status == "published")
                 .OrderByDescending((PrimalNews n) => n.Date) // Newest first
                 .ToList();
         }

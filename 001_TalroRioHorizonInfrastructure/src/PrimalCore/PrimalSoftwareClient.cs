@@ -5,7 +5,6 @@ using TalroRio.Horizon.Domain.ServerModels;
 using TalroRio.Horizon.Domain.Enums;
 using TalroRio.Horizon.Infrastructure.PrimalCore.Interfaces;
 using TalroRio.Horizon.Domain.Interfaces;
-using TalroRio.Horizon.Domain.Entities;
 
 namespace TalroRio.Horizon.Infrastructure.PrimalCore;
 
@@ -58,7 +57,7 @@ internal class PrimalSoftwareClient(
         return result[1];
     }
 
-    public async Task<string> DownloadMelveNexAsync(string gametype, CancellationToken cancellationToken, string? progressTag = null)
+    public async Task<string> DownloadPrimalConquerAsync(string gametype, CancellationToken cancellationToken, string? progressTag = null)
     {
         if (_configuration["ClientFileName"] is null)
         {
@@ -168,6 +167,7 @@ internal class PrimalSoftwareClient(
                 using (var fileStream = new FileStream(destinationPath, FileMode.Append, FileAccess.Write, FileShare.None))
                 {
                     await DownloadStreamWithProgressServiceAsync(contentStream, fileStream, existingFileSize, totalSize, contentLength, downloadStartTime, cancellationToken, progressTag);
+                    await fileStream.FlushAsync(cancellationToken);
                     ValidateDownloadedFile(destinationPath);
 
                     Report("Download completed", 50f, fileName + " ready");

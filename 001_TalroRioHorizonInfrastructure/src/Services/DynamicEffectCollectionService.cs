@@ -167,7 +167,7 @@ public class DynamicEffectCollectionService : IDynamicEffectCollectionService
                 // Category: prefer anything but Action3DEffectSections, then anything but MiscSpells
                 var bestCategory = group
                     .Select(c => c.Category)
-                    .OrderBy(c => c == EffectCategory.Action3DEffectSections ? 1 : 0)  // Prefer non-Action3DEffectSections
+                    .OrderBy(c => c == EffectCategory.Other ? 1 : 0)  // Prefer non-Other (Action3DEffect sections)
                     .ThenBy(c => c == EffectCategory.MiscSpells ? 1 : 0)  // Then prefer non-MiscSpells
                     .First();
 
@@ -326,22 +326,22 @@ public class DynamicEffectCollectionService : IDynamicEffectCollectionService
         if (WeaponSkillNames.Contains(name)) return EffectCategory.WeaponSkills;
 
         // Class-affiliated spells
-        if (TaoistSpellNames.Contains(name)) return EffectCategory.TaoistSpells;
-        if (ArcherSpellNames.Contains(name)) return EffectCategory.ArcherSpells;
-        if (WarriorSpellNames.Contains(name)) return EffectCategory.WarriorSpells;
-        if (TrojanSpellNames.Contains(name)) return EffectCategory.TrojanSpells;
+        if (TaoistSpellNames.Contains(name)) return EffectCategory.Taoist;
+        if (ArcherSpellNames.Contains(name)) return EffectCategory.Archer;
+        if (WarriorSpellNames.Contains(name)) return EffectCategory.Warrior;
+        if (TrojanSpellNames.Contains(name)) return EffectCategory.Trojan;
 
         // Monster spawns / souls
-        if (MonsterNames.Contains(name)) return EffectCategory.MonsterSpells;
+        if (MonsterNames.Contains(name)) return EffectCategory.Monsters;
 
         // Character-class trait visuals (LevelUp ramp, Halo, SuperGemEffect)
         if (CharacterNames.Contains(name)) return EffectCategory.Character;
 
         // Standalone item effects ("Garment")
-        if (ItemNames.Contains(name)) return EffectCategory.ItemEffects;
+        if (ItemNames.Contains(name)) return EffectCategory.Items;
 
         // Anything else is an uncategorized Action3DEffect section
-        return EffectCategory.Action3DEffectSections;
+        return EffectCategory.Other;
     }
 
     private static EffectCategory GetSpellCategory(string name)
@@ -349,12 +349,12 @@ public class DynamicEffectCollectionService : IDynamicEffectCollectionService
         // WeaponSkills come from cq_magictype (skill:1 rows) and must be classified before falling through to MiscSpells
         if (WeaponSkillNames.Contains(name)) return EffectCategory.WeaponSkills;
 
-        if (TaoistSpellNames.Contains(name)) return EffectCategory.TaoistSpells;
-        if (ArcherSpellNames.Contains(name)) return EffectCategory.ArcherSpells;
-        if (WarriorSpellNames.Contains(name)) return EffectCategory.WarriorSpells;
-        if (TrojanSpellNames.Contains(name)) return EffectCategory.TrojanSpells;
+        if (TaoistSpellNames.Contains(name)) return EffectCategory.Taoist;
+        if (ArcherSpellNames.Contains(name)) return EffectCategory.Archer;
+        if (WarriorSpellNames.Contains(name)) return EffectCategory.Warrior;
+        if (TrojanSpellNames.Contains(name)) return EffectCategory.Trojan;
 
-        if (XpSkillSpellNames.Contains(name)) return EffectCategory.XPSkillSpells;
+        if (XpSkillSpellNames.Contains(name)) return EffectCategory.XpSkills;
 
         // Anything else sourced from MagicEffect.ini / MagicType.dat
         // is treated as a misc spell — no need to enumerate every "don't care" spell explicitly
@@ -1375,7 +1375,7 @@ public class DynamicEffectCollectionService : IDynamicEffectCollectionService
                 "Disapear4", "Disapear5", "Disapear6", "Disapear7", "Disapear9", "Disapear12",
                 "Disapear13", "Disapear2-999"
             },
-            EffectCategory.MonsterSpells
+            EffectCategory.Monsters
         );
 
         // Halo (player halo effects - not in INI files)
@@ -1390,12 +1390,12 @@ public class DynamicEffectCollectionService : IDynamicEffectCollectionService
 
         collections["MonsterSoul"] = (
             new List<string> { "expball", "fireball", "soul", "soul-1" },
-            EffectCategory.MonsterSpells
+            EffectCategory.Monsters
         );
 
         collections["Danger"] = (
             new List<string> { "danger1024", "danger800", "danger1024-1" },
-            EffectCategory.Interface  // HUD warning glow effects
+            EffectCategory.UI  // HUD warning glow effects
         );
 
         // Append shadow + shadow2 into Cyclone.
@@ -1408,7 +1408,7 @@ public class DynamicEffectCollectionService : IDynamicEffectCollectionService
         }
         else
         {
-            collections["Cyclone"] = (shadowEffects, EffectCategory.TrojanSpells);
+            collections["Cyclone"] = (shadowEffects, EffectCategory.Trojan);
         }
 
         // Append SuperSoldier + SuperSoldier1 (Superman sitdown/standup raw effects) into Superman.
@@ -1421,7 +1421,7 @@ public class DynamicEffectCollectionService : IDynamicEffectCollectionService
         }
         else
         {
-            collections["Superman"] = (supermanExtra, EffectCategory.WarriorSpells);
+            collections["Superman"] = (supermanExtra, EffectCategory.Warrior);
         }
 
         _logger.LogDebug("DYN-EFF", "Added 8 hardcoded item effect collections");
@@ -1598,7 +1598,7 @@ public class DynamicEffectCollectionService : IDynamicEffectCollectionService
     {
         { "Weapon", EffectCategory.Weapons },
         { "Body",   EffectCategory.Character },
-        { "Mount",  EffectCategory.ItemEffects },
+        { "Mount",  EffectCategory.Items },
         { "Wing",   EffectCategory.Character },
     };
 

@@ -113,7 +113,7 @@ public class GameClientService : IPrimalClientService
             {
                 _logger.LogInfo("GameClient", $"Update available: patch {latestPatch} (current: {client.CurrentVersion})");
                 return new LaunchResult(
-                    LaunchStatus.UpdateAvailable,
+                    LaunchStatus.UpdateRequired,
                     $"Update available for {client.ClientName}",
                     latestPatch,
                     client.CurrentVersion
@@ -142,11 +142,11 @@ public class GameClientService : IPrimalClientService
             // Check for updates first (unless we want to skip it)
             if (!skipUpdateCheck)
             {
-                // Validation never throws, so Error and UpdateAvailable stop the launch here.
+                // Validation never throws, so Error and UpdateRequired stop the launch here.
                 var preLaunchResult = await ValidatePreLaunchAsync(client);
 
                 // If update is available or there was an error, return the result
-                if (preLaunchResult.Status == LaunchStatus.UpdateAvailable ||
+                if (preLaunchResult.Status == LaunchStatus.UpdateRequired ||
                     preLaunchResult.Status == LaunchStatus.Error)
                 {
                     return preLaunchResult;

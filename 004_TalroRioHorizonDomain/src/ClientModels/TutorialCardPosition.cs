@@ -10,5 +10,6 @@ public enum TutorialCardPosition
     Above,
     Left,
     Right,
-    CenterScreen
+    CenterScreen,
+    TopLeft
 }

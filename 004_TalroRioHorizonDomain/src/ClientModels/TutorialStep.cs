@@ -12,6 +12,8 @@ public record TutorialStep(
     TutorialCardPosition PreferredPosition = TutorialCardPosition.Below
 );
 
+// A repeat of TutorialCardPosition.cs, which has CenterScreen too; kept out of the build.
+#if TUTORIAL_STEP_OWN_POSITION
 /// <summary>
 /// Preferred position for the tutorial card relative to the target element.
 /// </summary>
@@ -25,3 +27,4 @@ public enum TutorialCardPosition
     Left,
     Right
 }
+#endif

@@ -13,5 +13,15 @@ public enum LaunchOptions
     /// <summary>
     /// Launches the client with authenticated login using credentials.
     /// </summary>
-    Authorized
+    Authorized,
+
+    /// <summary>
+    /// Quick start: the client gets "qs &lt;username&gt; &lt;key&gt; &lt;proxy id&gt;".
+    /// </summary>
+    QuickStart,
+
+    /// <summary>
+    /// Quick login: as QuickStart, plus a character name ("qln ... 0 &lt;character&gt;").
+    /// </summary>
+    QuickLogin
 }

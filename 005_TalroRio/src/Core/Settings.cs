@@ -25,6 +25,7 @@ namespace TalroRio.Core
         public static long NextClientSize;
         public static int NextLauncherVersion;
         public static string NextLauncherHash;
+        public static bool TestNextPatch;
 
         // Address
         public static string Address;

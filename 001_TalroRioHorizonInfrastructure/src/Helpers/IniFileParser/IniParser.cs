@@ -1,12 +1,15 @@
+using System.Text;
 using TalroRio.Horizon.Domain.Interfaces;
+using TalroRio.Horizon.Domain.Interfaces.Ini;
+using TalroRio.Horizon.Infrastructure.Helpers.IniFileParser.Extensions;
 using TalroRio.Horizon.Infrastructure.Helpers.IniFileParser.Models;
 
-namespace TalroRio.Horizon.Infrastructure.Helpers.IniFileParser
+namespace TalroRio.Horizon.Infrastructure.Services
 {
 	/// <summary>
 	/// Provides methods for parsing INI file content into <see cref="IniDocument"/> objects.
 	/// </summary>
-	internal class IniParser
+	public class IniParserService
 	{
 		/// <summary>
 		/// Log component identifier for diagnostic messages emitted by this parser.
@@ -44,7 +47,7 @@ namespace TalroRio.Horizon.Infrastructure.Helpers.IniFileParser
 		private readonly ILoggingService? _logger;
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="IniParser"/> class.
+		/// Initializes a new instance of the <see cref="IniParserService"/> class.
 		/// </summary>
 		/// <param name="commentChar">
 		/// Character that starts a comment line (must be at line start, after trimming whitespace).
@@ -58,7 +61,7 @@ namespace TalroRio.Horizon.Infrastructure.Helpers.IniFileParser
 		/// <seealso cref="IniSectionAdapter"/>
 		/// <seealso cref="SectionDataCollection"/>
 		/// <seealso cref="KeyDataCollection"/>
-		public IniParser(
+		public IniParserService(
 			char commentChar = ';',
 			bool allowDuplicateKeys = true,
 			bool allowDuplicateSections = false,
@@ -86,7 +89,7 @@ namespace TalroRio.Horizon.Infrastructure.Helpers.IniFileParser
 		/// <returns>An <see cref="IniDocument"/> representing the parsed INI content.</returns>
 		/// <exception cref="ArgumentException">Thrown when <paramref name="iniText"/> is null or whitespace.</exception>
 		/// <exception cref="InvalidDataException">Thrown when the INI content is malformed and a strict parsing option is set.</exception>
-		public IniDocument Parse(string iniText, string? sourcePath = null)
+		public IIniDocument Parse(string iniText, string? sourcePath = null)
 		{
 			// Rejecting empty or whitespace-only text here means an empty file never yields an
 			// empty document; callers reading a blank file get an ArgumentException rather than a
@@ -287,7 +290,7 @@ namespace TalroRio.Horizon.Infrastructure.Helpers.IniFileParser
 		/// <returns>An <see cref="IniDocument"/> representing the parsed INI content.</returns>
 		/// <exception cref="ArgumentException">Thrown when <paramref name="filePath"/> is null or whitespace.</exception>
 		/// <exception cref="FileNotFoundException">Thrown when the file does not exist.</exception>
-		public IniDocument ParseFile(string filePath)
+		public IIniDocument ParseFile(string filePath)
 		{
 			ArgumentException.ThrowIfNullOrWhiteSpace(filePath);
 
@@ -308,7 +311,7 @@ namespace TalroRio.Horizon.Infrastructure.Helpers.IniFileParser
 		/// <param name="iniText">The INI content as a string.</param>
 		/// <param name="document">When this method returns, contains the parsed document if successful; otherwise, null.</param>
 		/// <returns>True if parsing succeeded; otherwise, false.</returns>
-		public bool TryParse(string iniText, out IniDocument? document)
+		public bool TryParse(string iniText, out IIniDocument? document)
 		{
 			// Every exception is swallowed, including ArgumentException for blank text, so false
 			// covers both bad input and malformed content with no detail on which.
@@ -330,7 +333,7 @@ namespace TalroRio.Horizon.Infrastructure.Helpers.IniFileParser
 		/// <param name="filePath">The path to the INI file.</param>
 		/// <param name="document">When this method returns, contains the parsed document if successful; otherwise, null.</param>
 		/// <returns>True if parsing succeeded; otherwise, false.</returns>
-		public bool TryParseFile(string filePath, out IniDocument? document)
+		public bool TryParseFile(string filePath, out IIniDocument? document)
 		{
 			document = null;
 			try
@@ -342,6 +345,35 @@ namespace TalroRio.Horizon.Infrastructure.Helpers.IniFileParser
 			{
 				return false;
 			}
+		}
+
+		/// <summary>
+		/// Creates an empty document to fill and write.
+		/// </summary>
+		public IIniDocument CreateDocument() => new IniDocument();
+
+		/// <summary>
+		/// Writes the document (global keys first, then the sections with their comments) as UTF-8
+		/// without a byte order mark. With <paramref name="backup"/> an existing file is first copied to
+		/// the same name with the extension ".bak", e.g. "3DEffect.ini" to "3DEffect.bak".
+		/// </summary>
+		public void WriteToFile(IIniDocument document, string filePath, bool backup = false)
+		{
+			IniDocument doc = (IniDocument)document;
+			if (backup && File.Exists(filePath))
+				File.Copy(filePath, Path.ChangeExtension(filePath, ".bak"), true);
+
+			StringBuilder text = new();
+			foreach (KeyData key in doc.Global)
+			{
+				foreach (string comment in key.Comments)
+					text.AppendLine($"; {comment}");
+				text.AppendLine($"{key.Key}={key.Value}");
+			}
+			if (text.Length > 0 && doc.Sections.Count > 0)
+				text.AppendLine();
+			text.Append(doc.Sections.ToFormattedString());
+			File.WriteAllText(filePath, text.ToString(), new UTF8Encoding(false));
 		}
 	}
 }

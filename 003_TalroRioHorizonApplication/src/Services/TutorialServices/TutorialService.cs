@@ -21,7 +21,7 @@ public class TutorialService : ITutorialService
     [
         new(1, null, "Welcome", 
             "Welcome to Emberfall Launcher! Let's show you around.", 
-            "Sparkles", TutorialCardPosition.Center),
+            "Sparkles", TutorialCardPosition.CenterScreen),
             
         new(2, "TutorialTarget_ServerView", "Server Selection", 
             "Select your server here. Different servers may have different communities.", 
@@ -65,7 +65,7 @@ public class TutorialService : ITutorialService
             
         new(12, null, "Complete", 
             "You're all set! Enjoy playing on Emberfall Online.", 
-            "PartyPopper", TutorialCardPosition.Center)
+            "PartyPopper", TutorialCardPosition.CenterScreen)
     ];
 
     /// <summary>

@@ -560,8 +560,8 @@ public class EffectsManagerService(
             if (enabled)
             {
                 // Restore ALL effects
-                var iniRestored = _iniEffectsService.RestoreEffects(effectsToToggle, includeDefault: true);
-                var dbcRestored = _iniEffectsService.RestoreDbcEffects(effectsToToggle, includeDefault: true);
+                var iniRestored = _iniEffectsService.RestoreEffects(effectsToToggle, overwriteIfExists: true);
+                var dbcRestored = _iniEffectsService.RestoreDbcEffects(effectsToToggle, overwriteIfExists: true);
                 var wdbRestored = _wdbEffectsService.RestoreEffects(effectsToToggle, resolvedPath);
                 // Enable counts as a success when any one of the three stores restored every
                 // effect; the verdict is based on the highest of the three counts, not their sum,

@@ -1,0 +1,382 @@
+using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using TalroRio.Horizon.Application.Extensions;
+using TalroRio.Horizon.Domain.ClientModels;
+using TalroRio.Horizon.Domain.Interfaces;
+using TalroRio.Horizon.Domain.ServerModels;
+using TalroRio.Horizon.Infrastructure.Extensions;
+
+namespace TalroRio.Horizon.Tests.Application;
+
+/// <summary>
+/// A download server on a free loopback port: the patch list at /patches/ and every archive by
+/// its file name under any route (/modern/client/client.7z, /modern/patches/1001.7z). Archives
+/// are built with 7-Zip; a resumed request ("Range: bytes=N-", N > 0) gets 416.
+/// </summary>
+public sealed class DownloadServer : IDisposable
+{
+    private readonly HttpListener _listener = new();
+    public string Root { get; } = Directory.CreateTempSubdirectory("app-dl").FullName;
+    public string BaseUrl { get; }
+    public ConcurrentQueue<string> Requests { get; } = new();
+    public const string PatchList = "<a href=\"1001.7z\">1001.7z</a> 01-Jan-2025 10:00 10\n<a href=\"1002.7z\">1002.7z</a>\n<a href=\"1003.7z\">1003.7z</a>\n<a href=\"5001.7z\">5001.7z</a>";
+
+    public DownloadServer()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        BaseUrl = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
+        probe.Stop();
+
+        var sevenZip = ApplicationServicesTests.Build(BaseUrl, Root).GetRequiredService<IPlatformService>()
+            .Get7ZipExecutablePaths().First(File.Exists);
+        Pack(sevenZip, "client.7z", ("Conquer.exe", "#!/bin/sh\n"), ("version.dat", "1000"));
+        foreach (var id in new[] { 1001, 1002, 1003 })
+            Pack(sevenZip, $"{id}.7z", ($"patch{id}.txt", id.ToString()));
+
+        _listener.Prefixes.Add(BaseUrl + "/");
+        _listener.Start();
+        _ = Task.Run(ServeAsync);
+    }
+
+    private void Pack(string sevenZip, string name, params (string File, string Text)[] files)
+    {
+        var source = Directory.CreateDirectory(Path.Combine(Root, name + ".src")).FullName;
+        foreach (var (file, text) in files) File.WriteAllText(Path.Combine(source, file), text);
+        var psi = new ProcessStartInfo(sevenZip) { ArgumentList = { "a", Path.Combine(Root, name), "*" }, WorkingDirectory = source, RedirectStandardOutput = true };
+        using var process = Process.Start(psi)!;
+        process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+    }
+
+    private async Task ServeAsync()
+    {
+        while (_listener.IsListening)
+        {
+            HttpListenerContext context;
+            try { context = await _listener.GetContextAsync(); } catch { return; }
+            var path = context.Request.Url!.AbsolutePath;
+            Requests.Enqueue(path);
+            var file = Path.Combine(Root, Path.GetFileName(path));
+            var body = path == "/patches/" ? Encoding.UTF8.GetBytes(PatchList) : File.Exists(file) ? File.ReadAllBytes(file) : null;
+            var range = context.Request.Headers["Range"];
+            context.Response.StatusCode = body == null ? 404 : range is null or "bytes=0-" ? 200 : 416;
+            if (context.Response.StatusCode == 200)
+            {
+                context.Response.ContentLength64 = body!.Length;
+                await context.Response.OutputStream.WriteAsync(body);
+            }
+            context.Response.Close();
+        }
+    }
+
+    public void Dispose()
+    {
+        _listener.Close();
+        Directory.Delete(Root, true);
+    }
+}
+
+/// <summary>
+/// Tests that move HOME run alone.
+/// </summary>
+[CollectionDefinition(nameof(ApplicationAppData), DisableParallelization = true)]
+public class ApplicationAppData;
+
+[Collection(nameof(ApplicationAppData))]
+public class ApplicationServicesTests(DownloadServer server) : IClassFixture<DownloadServer>, IDisposable
+{
+    private readonly List<string> _homes = [];
+
+    /// <summary>
+    /// The app's own registrations with the in-memory settings the launcher reads; the services
+    /// that fix their data folder are built at once, while HOME points at this test's folder.
+    /// </summary>
+    internal static ServiceProvider Build(string baseUrl, string home)
+    {
+        Environment.SetEnvironmentVariable("HOME", home);
+        // The folder must exist, or the app data folder reads as "" (the working directory).
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(home, ".config")).FullName);
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["CmsBaseUrl"] = baseUrl,
+            ["DownloadsBaseUrl"] = baseUrl,
+            ["ClientFileName"] = "client.7z"
+        }).Build();
+        var provider = new ServiceCollection().AddSingleton<IConfiguration>(config)
+            .AddApplicationServices().AddInfrastructureServices(config).BuildServiceProvider();
+        provider.GetRequiredService<IPrimalSoftwareService>();
+        provider.GetRequiredService<IAccountService>();
+        return provider;
+    }
+
+    private ServiceProvider Build(string? home = null) => Build(server.BaseUrl, home ?? NewHome());
+
+    private string NewHome()
+    {
+        var home = Directory.CreateTempSubdirectory("app-home").FullName;
+        _homes.Add(home);
+        return home;
+    }
+
+    private string ClientFolder(string version)
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(NewHome(), "client" + _homes.Count)).FullName;
+        File.WriteAllText(Path.Combine(folder, "Conquer.exe"), "#!/bin/sh\n");
+        File.WriteAllText(Path.Combine(folder, "version.dat"), version);
+        return folder;
+    }
+
+    private static PrimalServer Server(string name) => new(name, name.ToLower(), "modern", true, 5816, [], "#3FA34D", 1002);
+
+    public void Dispose() => _homes.ForEach(home => Directory.Delete(home, true));
+
+    [Fact]
+    public void State_RaisesEachChangeOnce()
+    {
+        var state = Build().GetRequiredService<IStateService>();
+        var seen = new List<string>();
+        state.ServerChanged += _ => seen.Add("server");
+        state.GameTypeChanged += type => seen.Add("type:" + type);
+        state.ServersCollectionChanged += () => seen.Add("servers");
+        state.FavoritesCollectionChanged += () => seen.Add("favorites");
+        var server = Server("Alpha");
+
+        state.SelectedServer = server;
+        state.SelectedServer = server;
+        state.SelectedGameType = "modern";
+        var old = state.Servers;
+        state.Servers = [];
+        old.Add(server);
+        state.Servers.Add(server);
+        state.Favorites.Add(new Favorite());
+
+        Assert.Equal(["server", "type:modern", "servers", "servers", "favorites"], seen);
+        Assert.False(state.IsValidSelection());
+        state.SelectedClient = new PrimalClient();
+        Assert.True(state.IsValidSelection());
+    }
+
+    [Fact]
+    public async Task Install_DownloadsUnpacksPatchesToTargetAndPersists()
+    {
+        var home = NewHome();
+        var provider = Build(home);
+        var progress = new Recorder();
+        provider.GetRequiredService<IProgressService>().ProgressUpdates.Subscribe(progress);
+        var software = provider.GetRequiredService<IPrimalSoftwareService>();
+
+        Assert.True(await software.CheckAndInstallAsync("Modern", "Alpha", 1002, CancellationToken.None));
+
+        var client = Assert.Single(await software.GetClientsByGameTypeAsync("modern"));
+        Assert.Equal(("Alpha", "Alpha", 1002, false), (client.ClientName, client.ClientKey, client.CurrentVersion, client.IsImported));
+        Assert.True(File.Exists(Path.Combine(client.ClientPath!, "Conquer.exe")));
+        Assert.True(File.Exists(Path.Combine(client.ClientPath!, "patch1002.txt")));
+        Assert.False(File.Exists(Path.Combine(client.ClientPath!, "patch1003.txt")));
+        Assert.Contains("/modern/client/client.7z", server.Requests);
+        Assert.Contains("/modern/patches/1001.7z", server.Requests);
+        Assert.Contains(progress.Seen, p => p.Tag == "Alpha" && p.PercentComplete == 100f);
+
+        var restarted = Build(home).GetRequiredService<IPrimalSoftwareService>();
+        Assert.Equal(client.ClientPath, Assert.Single(await restarted.GetClientsByGameTypeAsync("MODERN")).ClientPath);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => software.CheckAndInstallAsync("modern", "Alpha", 0, CancellationToken.None));
+    }
+
+    [Fact]
+    public async Task Patches_SelectedFromListAndAppendedToEveryClientOfTheType()
+    {
+        var software = Build().GetRequiredService<IPrimalSoftwareService>();
+        var (newer, older) = (ClientFolder("1001"), ClientFolder("1000\n7"));
+        Assert.True(await software.ImportExistingClientAsync(newer, "New", "Modern"));
+        Assert.True(await software.ImportExistingClientAsync(older, "Old", "modern"));
+        var clients = await software.GetClientsByGameTypeAsync("modern");
+        var client = clients.Single(c => c.ClientPath == newer);
+        Assert.True(client.IsImported);
+        Assert.Equal(["modern/1000/7", "modern/1001/0"], (await software.GetAllClientGroupsAsync()).Keys.Order());
+
+        Assert.Equal(1002, await software.CheckIfUpdateAvailableAsync(client, 1002));
+        Assert.True(client.NeedsUpdate);
+        Assert.Equal(0, await software.CheckIfUpdateAvailableAsync(client, 1001));
+        Assert.False(client.NeedsUpdate);
+
+        string? patchedType = null;
+        var completed = new List<string?>();
+        software.PatchingCompleted += type => patchedType = type;
+        await software.AppendPatchAsync(1003, "modern", c => completed.Add(c.ClientName));
+
+        Assert.Equal("modern", patchedType);
+        Assert.Equal(["[I] New", "[I] Old"], completed.Order());
+        Assert.Equal(["1003", "7"], File.ReadAllLines(Path.Combine(older, "version.dat")));
+        Assert.True(File.Exists(Path.Combine(older, "patch1001.txt")));
+        Assert.False(File.Exists(Path.Combine(newer, "patch1001.txt")));
+        Assert.True(File.Exists(Path.Combine(newer, "patch1003.txt")));
+        Assert.Equal(["modern/1003/0", "modern/1003/7"], (await software.GetAllClientGroupsAsync()).Keys.Order());
+    }
+
+    [Fact]
+    public async Task RemoveClients_UnlinkKeepsFiles_UninstallDeletes_TheirFavoritesGo()
+    {
+        var provider = Build();
+        var software = provider.GetRequiredService<IPrimalSoftwareService>();
+        var favorites = provider.GetRequiredService<IFavoritesService>();
+        var (kept, deleted) = (ClientFolder("1001"), ClientFolder("1001"));
+        await software.ImportExistingClientAsync(kept, "Kept", "modern");
+        await software.ImportExistingClientAsync(deleted, "Deleted", "modern");
+        Assert.False(await software.ImportExistingClientAsync(kept, "Again", "modern"));
+        Assert.False(await software.ImportExistingClientAsync(Path.Combine(kept, "missing"), "Missing", "modern"));
+        foreach (var client in await software.GetClientsByGameTypeAsync("modern"))
+            await favorites.AddFavoriteAsync(Server("Alpha"), client);
+
+        var clients = await software.GetClientsByGameTypeAsync("modern");
+        Assert.True(await software.UnlinkClientAsync(clients.Single(c => c.ClientPath == kept)));
+        Assert.True(await software.UninstallClientAsync(clients.Single(c => c.ClientPath == deleted)));
+
+        Assert.True(Directory.Exists(kept));
+        Assert.False(Directory.Exists(deleted));
+        Assert.Empty(await software.GetClientsByGameTypeAsync("modern"));
+        Assert.Empty(await favorites.GetFavoritesAsync());
+        Assert.False(await software.UnlinkClientAsync(clients[0]));
+    }
+
+    [Fact]
+    public async Task Favorites_AddOrderPersistAndCleanUp()
+    {
+        var home = NewHome();
+        var provider = Build(home);
+        var favorites = provider.GetRequiredService<IFavoritesService>();
+        var state = provider.GetRequiredService<IStateService>();
+        var changes = 0;
+        favorites.FavoritesChanged += () => changes++;
+        var client = new PrimalClient { ClientKey = "c1", ClientName = "One" };
+        var bob = new PrimalAccount { Username = "bob", ServerId = "Alpha" };
+
+        var plain = await favorites.AddFavoriteAsync(Server("Alpha"), client);
+        var withBob = await favorites.AddFavoriteAsync(Server("Alpha"), client, bob);
+        var gone = await favorites.AddFavoriteAsync(Server("Gone"), client);
+        Assert.Equal(("One (bob)", "#3FA34D"), (withBob.EffectiveDisplayName, withBob.IconColor));
+        Assert.True(await favorites.ExistsAsync("ALPHA", "C1", null));
+        Assert.True(await favorites.ExistsAsync("alpha", "c1", "BOB"));
+        Assert.False(await favorites.ExistsAsync("alpha", "c1", "ann"));
+
+        await favorites.UpdateOrderAsync([gone.Id, plain.Id]);
+        Assert.Equal([gone.Id, plain.Id, withBob.Id], state.Favorites.Select(f => f.Id));
+        var restarted = Build(home).GetRequiredService<IFavoritesService>();
+        Assert.Equal([gone.Id, plain.Id, withBob.Id], (await restarted.GetFavoritesAsync()).Select(f => f.Id));
+
+        var removed = await favorites.ValidateAndCleanupAsync(
+            new HashSet<string>(["alpha"], StringComparer.OrdinalIgnoreCase),
+            new HashSet<string>(["C1"], StringComparer.OrdinalIgnoreCase),
+            new HashSet<(string, string)>());
+        Assert.Equal(2, removed);
+        Assert.Equal([plain.Id], state.Favorites.Select(f => f.Id));
+        Assert.True(await favorites.RemoveFavoriteAsync(plain.Id));
+        Assert.False(await favorites.RemoveFavoriteAsync(plain.Id));
+        Assert.Equal(6, changes);
+    }
+
+    [Fact]
+    public async Task Accounts_SaveWithOrWithoutPassword_DeleteTakesItsFavorites()
+    {
+        var provider = Build();
+        var accounts = provider.GetRequiredService<IAccountService>();
+        var favorites = provider.GetRequiredService<IFavoritesService>();
+        var changes = 0;
+        accounts.AccountsChanged += () => changes++;
+
+        Assert.True(await accounts.SaveAccountAsync(new LoginInfo { Username = "bob", ServerId = "Alpha", ServerName = "Alpha", Key = "pw", SavePassword = true }));
+        Assert.True(await accounts.SaveAccountAsync(new LoginInfo { Username = "ann", ServerId = "Alpha", ServerName = "Alpha", Key = "secret", SaveUsername = true }));
+        Assert.False(await accounts.SaveAccountAsync(new LoginInfo { Username = "nobody", Key = "x" }));
+
+        Assert.Equal("pw", (await accounts.GetSavedCredentialsAsync("Alpha", "bob")).Key);
+        Assert.Null((await accounts.GetSavedCredentialsAsync("Alpha", "ann")).Key);
+        Assert.Null(await accounts.GetSavedCredentialsAsync("Beta", "bob"));
+        var bob = (await accounts.GetAccountsForServerAsync("Alpha")).Single(a => a.Username == "bob");
+        Assert.True(bob.HasPassword);
+
+        await favorites.AddFavoriteAsync(Server("Alpha"), new PrimalClient { ClientKey = "c" }, bob);
+        await accounts.DeleteAccountAsync(bob);
+
+        Assert.Equal(["ann"], (await accounts.GetAccountsAsync()).Select(a => a.Username));
+        Assert.Empty(await favorites.GetFavoritesAsync());
+        Assert.Equal(3, changes);
+    }
+
+    [Fact]
+    public async Task MagicLink_SavesTheLoginItCarries()
+    {
+        var provider = Build();
+        var magicLinks = provider.GetRequiredService<IMagicLinkService>();
+        var accounts = provider.GetRequiredService<IAccountService>();
+        bool? processed = null;
+        magicLinks.OnMagicLinkProcessed += ok => processed = ok;
+        var token = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"username\":\"eve\",\"serverId\":\"Alpha\",\"serverName\":\"Alpha\",\"key\":\"k?>\"}"))
+            .TrimEnd('=').Replace('+', '-').Replace('/', '_');
+
+        Assert.True(await magicLinks.ProcessMagicLinkAsync("primal://" + token + "/"));
+        Assert.True(processed);
+        Assert.Equal("k?>", (await accounts.GetSavedCredentialsAsync("Alpha", "eve")).Key);
+
+        Assert.False(await magicLinks.ProcessMagicLinkAsync("primal://not*a*token"));
+        Assert.False(processed);
+    }
+
+    [Fact]
+    public async Task ConnectFile_UpdateReplacesTheServers_UnreadableReadsNull()
+    {
+        var connect = Build().GetRequiredService<IConnectConfigurationService>();
+        var folder = NewHome();
+        var path = connect.GetConnectJsonPath(folder);
+        Assert.Equal(Path.Combine(folder, "connect.json"), path);
+        Assert.Null(await connect.ReadConnectConfigurationAsync(path));
+        File.WriteAllText(path, "{ broken");
+        Assert.Null(await connect.ReadConnectConfigurationAsync(path));
+
+        await connect.UpdateClientServerConfigurationAsync(folder, new ConnectConfiguration
+        {
+            ServerCount = 2,
+            Servers = { ["Server0"] = new ServerInfo { Name = "A" }, ["Server1"] = new ServerInfo { Name = "B", Icon = 1 } }
+        });
+        await connect.UpdateClientServerConfigurationAsync(folder, new ConnectConfiguration
+        {
+            ServerCount = 1,
+            Servers = { ["Server0"] = new ServerInfo { Name = "Local - X", Dns = "127.0.0.1", Port = 5816 } }
+        });
+
+        var read = await connect.ReadConnectConfigurationAsync(path);
+        Assert.Equal(1, read!.ServerCount);
+        var server0 = (JsonElement)Assert.Single(read.Servers, s => s.Key == "Server0").Value;
+        Assert.Single(read.Servers);
+        Assert.Equal(("127.0.0.1", 5816), (server0.GetProperty("Dns").GetString(), server0.GetProperty("Port").GetInt32()));
+    }
+
+    [Fact]
+    public async Task Sessions_EndOnlyWhenTheGameAndItsChildrenHaveExited()
+    {
+        var sessions = Build().GetRequiredService<IGameSessionService>();
+        var ended = new TaskCompletionSource<GameSessionResult>();
+        sessions.SessionEnded += result => ended.TrySetResult(result);
+        using var game = Process.Start("sh", ["-c", "sleep 3 & sleep 1.5"]);
+
+        sessions.StartSession(new PrimalClient { ClientName = "Alpha", GameType = "modern" }, game.Id);
+
+        Assert.True(sessions.IsGameTypeRunning("MODERN"));
+        var ending = await ended.Task.WaitAsync(TimeSpan.FromSeconds(15));
+        Assert.True(ending.Duration >= TimeSpan.FromSeconds(2.5), ending.Duration.ToString());
+        Assert.False(sessions.IsGameRunning);
+    }
+
+    private sealed class Recorder : IObserver<ProgressInfo>
+    {
+        public List<ProgressInfo> Seen { get; } = [];
+        public void OnNext(ProgressInfo value) { lock (Seen) Seen.Add(value); }
+        public void OnError(Exception error) { }
+        public void OnCompleted() { }
+    }
+}
