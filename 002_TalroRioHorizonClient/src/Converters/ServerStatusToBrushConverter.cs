@@ -20,9 +20,9 @@ public class ServerStatusToBrushConverter : IValueConverter
     {
         var flag = value as bool?;
         return flag.HasValue
-            ? flag.Value ? Application.Current?.FindResource("SuccessBrush") as IBrush ?? Brushes.Green :
-                           Application.Current?.FindResource("ErrorBrush") as IBrush ?? Brushes.Red
-            : Application.Current?.FindResource("WarningBrush") as IBrush ?? Brushes.Yellow;
+            ? flag.Value ? Avalonia.Application.Current?.FindResource("SuccessBrush") as IBrush ?? Brushes.Green :
+                           Avalonia.Application.Current?.FindResource("ErrorBrush") as IBrush ?? Brushes.Red
+            : Avalonia.Application.Current?.FindResource("WarningBrush") as IBrush ?? Brushes.Yellow;
     }
 
     public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)

@@ -15,7 +15,7 @@ public static class CrashLogger
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
         "Primal", "logs", "crash.log");
 
-    public static void Write(string message, Exception? ex, bool terminating = false)
+    public static void Write(string message, Exception? ex = null, bool terminating = false)
     {
         try
         {

@@ -102,7 +102,7 @@ namespace TalroRio.Horizon.Client.Services
                             .ShowError(); // No auto-dismiss
                         break;
 
-                    case ToastType.Critical:
+                    case ToastType.ErrorAutoClose:
                         _bottomRightManager.CreateMessage()
                             .WithMessage(content)
                             .WithBorder(GetBrushResource("PrimalRedBrush"), new Thickness(1),new CornerRadius(2))
@@ -111,7 +111,7 @@ namespace TalroRio.Horizon.Client.Services
                         break;
 
                     case ToastType.Info:
-                    case ToastType.Cancelled:
+                    case ToastType.Progress:
                     default:
                         _bottomRightManager.CreateMessage()
                             .WithMessage(content)
@@ -162,7 +162,7 @@ namespace TalroRio.Horizon.Client.Services
                             .ShowError(); // No auto-dismiss
                         break;
 
-                    case ToastType.Critical:
+                    case ToastType.ErrorAutoClose:
                         _centerDownManager.CreateMessage()
                             .WithMessage(content)
                             .WithBorder(GetBrushResource("PrimalRedBrush"), new Thickness(1),new CornerRadius(2))
@@ -170,7 +170,7 @@ namespace TalroRio.Horizon.Client.Services
                             .ShowError(); // 5 second duration
                         break;
 
-                    case ToastType.Cancelled:
+                    case ToastType.Progress:
                         _centerDownManager.CreateMessage()
                             .WithMessage(content)
                             .WithBorder(GetBrushResource("PrimalRedBrush"), new Thickness(1),new CornerRadius(2))
@@ -198,8 +198,8 @@ namespace TalroRio.Horizon.Client.Services
 
         private static bool ShouldUseCenterDown(ToastType type)
         {
-            // Cancelled messages go to the center-down host
-            return type == ToastType.Cancelled;
+            // Progress messages go to the center-down host
+            return type == ToastType.Progress;
         }
 
         // Helper method for prominent cancelled messages that appear in the center
@@ -256,9 +256,9 @@ namespace TalroRio.Horizon.Client.Services
                 else
                 {
                     string progressMessage = $"{message} ({progress:F1}%)";
-                    // In-progress updates use the Cancelled type, which ShowToast routes to the
+                    // In-progress updates use the Progress type, which ShowToast routes to the
                     // center-down host with a 4-second info style.
-                    ShowToast(title, progressMessage, ToastType.Cancelled);
+                    ShowToast(title, progressMessage, ToastType.Progress);
                 }
             }
             catch (Exception ex)
@@ -362,7 +362,7 @@ namespace TalroRio.Horizon.Client.Services
                                         {
                                             InstallationPhase.Downloading => "Downloading",
                                             InstallationPhase.Extracting => "Extracting",
-                                            InstallationPhase.Installing => "Installing",
+                                            InstallationPhase.Moving => "Installing",
                                             InstallationPhase.Completed => "Completed",
                                             _ => "Processing"
                                         };

@@ -22,6 +22,9 @@ public class ViewModelBase : ReactiveObject, IDisposable
     /// </summary>
     protected CompositeDisposable Disposables { get; } = new();
 
+    protected void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string? propertyName = null)
+        => IReactiveObjectExtensions.RaisePropertyChanged(this, propertyName);
+
     /// <summary>
     /// Disposes the ViewModel and all tracked subscriptions.
     /// </summary>

@@ -83,7 +83,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Client
             {
                 // Reads the view model from the control's DataContext, not from this, so the
                 // logged name is whatever the passed control is bound to.
-                var vm = (control as StyledElement)?.DataContext as ClientItemViewModel;
+                var vm = (control as Avalonia.StyledElement)?.DataContext as ClientItemViewModel;
                 System.Console.WriteLine($"Opening settings for client: {vm?.Client?.ClientName}");
             });
 

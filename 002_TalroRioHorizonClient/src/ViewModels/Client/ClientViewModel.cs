@@ -221,10 +221,10 @@ namespace TalroRio.Horizon.Client.ViewModels.Client
       _themeService = themeService ?? throw new ArgumentNullException(nameof(themeService));
 
       // Initialize theme flag and subscribe to future theme changes
-      IsPrimalTheme = _themeService.CurrentTheme == AppTheme.PrimalDark;
+      IsPrimalTheme = _themeService.CurrentTheme == AppTheme.PrimalOG;
       // This handler is never removed in the dispose block, so the theme service keeps a reference
       // to this instance for its whole lifetime.
-      _themeService.ThemeChanged += theme => IsPrimalTheme = theme == AppTheme.PrimalDark;
+      _themeService.ThemeChanged += theme => IsPrimalTheme = theme == AppTheme.PrimalOG;
 
       // Subscribe to state changes from other ViewModels
       _stateService.ClientChanged += OnClientChanged;
@@ -259,17 +259,17 @@ namespace TalroRio.Horizon.Client.ViewModels.Client
       OpenSelectedClientConfigurationCommand = ReactiveCommand.Create<PrimalClient>(OpenClientConfiguration);
 
       ClientCheckUpdatesCommand = ReactiveCommand.CreateFromTask(CheckForUpdates,
-        this.WhenAnyValue(x => x.SelectedClient, client => client != null));
+        this.WhenAnyValue(x => x.SelectedClient, (PrimalClient? client) => client != null));
 
       // This wraps the same uninstall flow, but unlike UninstallClientCommand it is enabled only
       // while a client is selected.
       RemoveSelectedClientCommand = ReactiveCommand.CreateFromTask<PrimalClient>(
         async client => { await UninstallClientAsync(client); },
-        this.WhenAnyValue(x => x.SelectedClient, client => client != null));
+        this.WhenAnyValue(x => x.SelectedClient, (PrimalClient? client) => client != null));
 
       ClearClientLogsCommand = ReactiveCommand.CreateFromTask<PrimalClient>(
         ClearClientLogsAsync,
-        this.WhenAnyValue(x => x.SelectedClient, client => client != null));
+        this.WhenAnyValue(x => x.SelectedClient, (PrimalClient? client) => client != null));
 
       // Load initial data
       _ = LoadClientsAsync();

@@ -10,6 +10,7 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace TalroRio.Horizon.Client.ViewModels.Featured;
 
@@ -66,8 +67,8 @@ public class FeaturedViewModel : ViewModelBase
         _newsClient = newsClient;
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         _themeService = themeService;
-        IsPrimalTheme = _themeService.CurrentTheme == AppTheme.Primal;
-        _themeService.ThemeChanged += theme => IsPrimalTheme = theme == AppTheme.Primal;
+        IsPrimalTheme = _themeService.CurrentTheme == AppTheme.PrimalOG;
+        _themeService.ThemeChanged += theme => IsPrimalTheme = theme == AppTheme.PrimalOG;
 
         PreviousCommand = ReactiveCommand.Create(MoveToPrevious);
         NextCommand = ReactiveCommand.Create(MoveToNext);

@@ -105,7 +105,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Game
             ClientViewModel.NeedsUpdate ? "Update" :
             "Launch Game";
 
-        public bool IsPrimalTheme => _themeService.CurrentTheme == AppTheme.Primal;
+        public bool IsPrimalTheme => _themeService.CurrentTheme == AppTheme.PrimalOG;
         public bool HasServers => _stateService.Servers.Count > 0;
 
         /// <summary>
@@ -280,7 +280,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Game
             // On each view activation the children are refreshed in a fixed order: game type,
             // client, server, route. OnActivated repeats the same sequence for callers that
             // activate the tab without the view lifecycle.
-            this.WhenActivated(d =>
+            this.WhenActivated((CompositeDisposable d) =>
             {
                 // When view activates (user switches to tab), refresh child ViewModels
                 GameTypeViewModel.OnActivated();
@@ -502,7 +502,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Game
                 
                 // skipUpdateCheck is true only after a patch has been applied in this same call,
                 // so the service is not asked to validate a build that was just patched.
-                var result = await _gameClientService.LaunchGameClientWithCheckAsync(selectedClient, LaunchOptions.MultiClient, credentials, skipUpdateCheck);
+                var result = await _gameClientService.LaunchGameClientWithCheckAsync(selectedClient, LaunchOptions.QuickStart, credentials, skipUpdateCheck);
                 if (result.Status == LaunchStatus.Success)
                 {
                     _toastService.ShowToastCenterDown("Game Launched", $"Starting {selectedClient.ClientName} with {selectedAccount.Username}", ToastType.Success);
@@ -538,9 +538,9 @@ namespace TalroRio.Horizon.Client.ViewModels.Game
             
             var prelaunchResult = await _gameClientService.ValidatePreLaunchAsync(client);
             
-            // Only a validation failure that comes with an available patch id counts as "update
-            // required". Any other non-GameError status falls through to NoUpdateNeeded.
-            if (prelaunchResult.Status == LaunchStatus.ValidationFailed && 
+            // Only an update-required result that comes with an available patch id counts as "update
+            // required". Any other non-Error status falls through to NoUpdateNeeded.
+            if (prelaunchResult.Status == LaunchStatus.UpdateRequired && 
                 prelaunchResult.PatchIdAvailable != null)
             {
                 // Update required
@@ -553,8 +553,8 @@ namespace TalroRio.Horizon.Client.ViewModels.Game
                     currentVersion,
                     prelaunchResult.PatchIdAvailable.Value);
                 
-                // Any choice other than UpdateLater is treated as "update now".
-                if (userChoice == UpdatePromptChoice.UpdateLater)
+                // Any choice other than Cancel is treated as "update now".
+                if (userChoice == UpdatePromptChoice.Cancel)
                 {
                     Console.WriteLine("GameViewModel: User cancelled launch");
                     return UpdateCheckResult.Cancelled;
@@ -590,7 +590,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Game
                     return UpdateCheckResult.Failed;
                 }
             }
-            else if (prelaunchResult.Status == LaunchStatus.GameError)
+            else if (prelaunchResult.Status == LaunchStatus.Error)
             {
                 // Error checking for updates
                 Console.WriteLine($"GameViewModel: Pre-launch validation error: {prelaunchResult.Message}");

@@ -283,11 +283,11 @@ public class InstallationViewModel : ViewModelBase
         }
         else if (operation.Contains("finaliz") || operation.Contains("configur") || operation.Contains("install") || operation.Contains("patch") || operation.Contains("mov") || progressInfo.Status == OperationStatus.Installing)
         {
-            return InstallationPhase.Finalizing;
+            return InstallationPhase.Moving;
         }
-        else if (progressInfo.PercentComplete >= 100f || progressInfo.Status == OperationStatus.Completed)
+        else if (progressInfo.PercentComplete >= 100f || progressInfo.Status == OperationStatus.Complete)
         {
-            return InstallationPhase.Complete;
+            return InstallationPhase.Completed;
         }
 
         return InstallationPhase.Downloading; // Default fallback
@@ -300,8 +300,8 @@ public class InstallationViewModel : ViewModelBase
         {
             InstallationPhase.Downloading => progressInfo.PercentComplete <= 50 ? progressInfo.PercentComplete * 2 : 100, // Assume download is roughly 50% of total
             InstallationPhase.Extracting => progressInfo.PercentComplete > 50 && progressInfo.PercentComplete <= 95 ? ((progressInfo.PercentComplete - 50) / 45) * 100 : 100, // Extraction is roughly 45% of total
-            InstallationPhase.Finalizing => progressInfo.PercentComplete > 95 ? ((progressInfo.PercentComplete - 95) / 5) * 100 : 100, // Finalization is roughly 5% of total
-            InstallationPhase.Complete => 100,
+            InstallationPhase.Moving => progressInfo.PercentComplete > 95 ? ((progressInfo.PercentComplete - 95) / 5) * 100 : 100, // Finalization is roughly 5% of total
+            InstallationPhase.Completed => 100,
             _ => progressInfo.PercentComplete
         };
 

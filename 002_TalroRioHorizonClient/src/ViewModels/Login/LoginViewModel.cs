@@ -153,7 +153,7 @@ public class LoginViewModel : ViewModelBase
             bool skipSecondCheck = false;
 
             // Handle version check failure - do not launch the game
-            if (prelaunchResult.Status == LaunchStatus.UpdateCheckFailed)
+            if (prelaunchResult.Status == LaunchStatus.Error)
             {
                 _toastService.ShowToastCenterDown("Update Check Failed", $"Could not verify client version: {prelaunchResult.Message}", ToastType.Error);
                 return;
@@ -169,7 +169,7 @@ public class LoginViewModel : ViewModelBase
                     prelaunchResult.CurrentVersion ?? client.CurrentVersion,
                     prelaunchResult.PatchIdAvailable.Value);
 
-                if (choice == UpdatePromptChoice.DontUpdate)
+                if (choice == UpdatePromptChoice.Cancel)
                 {
                     return; // User cancelled
                 }
@@ -198,7 +198,7 @@ public class LoginViewModel : ViewModelBase
 
             // Launch the game with only username and key required
             LaunchResult result =
-                await _gameClientService.LaunchGameClientWithCheckAsync(client, LaunchOptions.None, loginInfo, skipSecondCheck);
+                await _gameClientService.LaunchGameClientWithCheckAsync(client, LaunchOptions.QuickStart, loginInfo, skipSecondCheck);
 
             if (result.Status == LaunchStatus.Success)
             {

@@ -56,12 +56,12 @@ namespace TalroRio.Horizon.Client.ViewModels.Main
             TutorialGuideViewModel = tutorialGuideViewModel;
 
             // Initialize theme detection
-            IsPrimalTheme = _themeService.CurrentTheme == AppTheme.Primal;
+            IsPrimalTheme = _themeService.CurrentTheme == AppTheme.PrimalOG;
             
             // Subscribe to theme changes
             _themeService.ThemeChanged += theme =>
             {
-                IsPrimalTheme = theme == AppTheme.Primal;
+                IsPrimalTheme = theme == AppTheme.PrimalOG;
             };
 
             // Set initial view

@@ -378,7 +378,7 @@ public class ManageClientsViewModel : ViewModelBase
                 
                 // Create a minimal server for installation context (using game type only)
                 _stateService.SelectedServer = new PrimalServer(
-                    "Installation", "installation", group.GameType, false, 0);
+                    "Installation", "installation", group.GameType, false, 0, [], "", 0);
                 
                 try
                 {

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Media;
 using System.Threading.Tasks;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Avalonia.Threading;
 using TalroRio.Horizon.Domain.ClientModels;
 using TalroRio.Horizon.Domain.Interfaces;

@@ -26,13 +26,13 @@ public class EffectCategoryGroup : ReactiveObject
     /// </summary>
     public string CategoryName => Category switch
     {
-        EffectCategory.WeaponSuperEffects => "⚔️ Weapon Super Effects",
+        EffectCategory.Weapons => "⚔️ Weapon Super Effects",
         EffectCategory.WeaponSkills => "🗡️ Weapon Skills",
         EffectCategory.Taoist => "☯️ Taoist",
         EffectCategory.Archer => "🏹 Archer",
         EffectCategory.Warrior => "🛡️ Warrior",
         EffectCategory.Trojan => "⚡ Trojan",
-        EffectCategory.XPSkills => "💫 XP Skills",
+        EffectCategory.XpSkills => "💫 XP Skills",
         EffectCategory.MiscSpells => "✨ Misc Spells",
         EffectCategory.Items => "🎒 Items",
         EffectCategory.Character => "👤 Character",

@@ -128,7 +128,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Settings
         public bool IsOledTheme => CurrentTheme == AppTheme.Oled;
         public bool IsFrappeTheme => CurrentTheme == AppTheme.Frappe;
         public bool IsEtherealLightTheme => CurrentTheme == AppTheme.EtherealLight;
-        public bool IsPrimalTheme => CurrentTheme == AppTheme.Primal;
+        public bool IsPrimalTheme => CurrentTheme == AppTheme.PrimalOG;
 
         public ReactiveCommand<Unit, Unit> CloseCommand { get; }
         public ReactiveCommand<AppTheme, Unit> SetThemeCommand { get; }
@@ -215,7 +215,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Settings
             try
             {
                 var topLevel = TopLevel.GetTopLevel(
-                    (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow);
+                    (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow);
 
                 if (topLevel == null)
                 {

@@ -9,7 +9,6 @@ using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using TalroRio.Horizon.Client.Helpers;
 using TalroRio.Horizon.Client.Services;
-using TalroRio.Horizon.Client.Views.Toasts;
 using TalroRio.Horizon.Domain.Interfaces;
 using TalroRio.Horizon.Domain.Interfaces.Launcher;
 using Xilium.CefGlue.Avalonia;

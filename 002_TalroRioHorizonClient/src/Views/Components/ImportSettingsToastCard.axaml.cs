@@ -54,8 +54,8 @@ public partial class ImportSettingsToastCard : UserControl
             Completed?.Invoke(
                 this,
                 new ImportSettingsToastParams(
-                    SourceClient: selectedClient,
-                    IsCanceled: false,
+                    SelectedClient: selectedClient,
+                    Cancel: false,
                     ImportEffects: EffectsCheckBox.IsChecked ?? false,
                     ImportShadows: ShadowsCheckBox.IsChecked ?? false,
                     ImportDisplayAudio: DisplayAudioCheckBox.IsChecked ?? false
@@ -64,13 +64,13 @@ public partial class ImportSettingsToastCard : UserControl
         }
         else if (button == CancelButton)
         {
-            // Cancel sends a null client with IsCanceled set, so handlers must check IsCanceled
-            // before using SourceClient.
+            // Cancel sends a null client with Cancel set, so handlers must check Cancel
+            // before using SelectedClient.
             Completed?.Invoke(
                 this,
                 new ImportSettingsToastParams(
-                    SourceClient: null,
-                    IsCanceled: true
+                    SelectedClient: null,
+                    Cancel: true
                 )
             );
         }

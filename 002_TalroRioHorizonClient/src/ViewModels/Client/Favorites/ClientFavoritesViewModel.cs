@@ -262,7 +262,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Client.Favorites
                 _toastService.ShowToast(
                     "Selection Error",
                     "Failed to apply favorite selection.",
-                    ToastType.Danger);
+                    ToastType.Error);
             }
         }
 
@@ -290,7 +290,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Client.Favorites
                 _toastService.ShowToast(
                     "Remove Error",
                     "Failed to remove favorite.",
-                    ToastType.Danger);
+                    ToastType.Error);
             }
         }
 
@@ -349,7 +349,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Client.Favorites
                         _toastService.ShowToast(
                             "Remove Error",
                             "Failed to remove favorite.",
-                            ToastType.Danger);
+                            ToastType.Error);
                     }
                 }
             }
@@ -371,7 +371,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Client.Favorites
                     _toastService.ShowToast(
                         "Add Error",
                         "Failed to add favorite.",
-                        ToastType.Danger);
+                        ToastType.Error);
                 }
             }
         }

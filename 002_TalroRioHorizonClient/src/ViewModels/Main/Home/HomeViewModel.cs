@@ -70,7 +70,7 @@ public class HomeViewModel : ViewModelBase
 
         // The initial value is read before subscribing, so the flag is correct even if the theme
         // never changes.
-        IsPrimalTheme = _themeService.CurrentTheme == AppTheme.Primal;
+        IsPrimalTheme = _themeService.CurrentTheme == AppTheme.PrimalOG;
         // These event handlers are never removed, so the services keep this instance alive.
         _themeService.ThemeChanged += OnThemeChange;
 
@@ -89,6 +89,6 @@ public class HomeViewModel : ViewModelBase
 
     private void OnThemeChange(AppTheme theme)
     {
-        IsPrimalTheme = theme == AppTheme.Primal;
+        IsPrimalTheme = theme == AppTheme.PrimalOG;
     }
 }

@@ -301,7 +301,7 @@ public class TopBarViewModel : ViewModelBase
 
     private void OnThemeChange(AppTheme theme)
     {
-        IsPrimalTheme = theme == AppTheme.Primal;
+        IsPrimalTheme = theme == AppTheme.PrimalOG;
     }
 
     private void OpenLauncherSettings()
@@ -469,7 +469,7 @@ public class TopBarViewModel : ViewModelBase
         {
             IsInstallingUpdate = true;
 
-            _toastService.StartInstallationProgress(updateName, operationLabel: $"Installing Launcher v{PendingUpdate.Version}");
+            _toastService.StartInstallationProgress(updateName, title: $"Installing Launcher v{PendingUpdate.Version}");
 
             // The short delays let the progress toast appear and complete before the update is
             // applied.
