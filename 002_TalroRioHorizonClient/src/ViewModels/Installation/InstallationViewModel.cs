@@ -183,14 +183,14 @@ public class InstallationViewModel : ViewModelBase
         {
             bool success = await _softwareService.CheckAndInstallAsync(
                 gameType,
-                clientInstanceName,
+                clientName,
                 server.PatchNumber,
                 cts.Token);
 
             if (success)
             {
                 _toastService.CompleteInstallationProgress(clientName);
-                InstallationCompleted?.Invoke(gameType, clientInstanceName);
+                InstallationCompleted?.Invoke(gameType, clientName);
             }
             else
             {
