@@ -1,8 +1,5 @@
-using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.Configuration;
@@ -15,83 +12,8 @@ using TalroRio.Horizon.Infrastructure.Extensions;
 
 namespace TalroRio.Horizon.Tests.Application;
 
-/// <summary>
-/// A download server on a free loopback port: the patch list at /patches/ and every archive by
-/// its file name under any route (/modern/client/client.7z, /modern/patches/1001.7z). Archives
-/// are built with 7-Zip; a resumed request ("Range: bytes=N-", N > 0) gets 416.
-/// </summary>
-public sealed class DownloadServer : IDisposable
-{
-    private readonly HttpListener _listener = new();
-    public string Root { get; } = Directory.CreateTempSubdirectory("app-dl").FullName;
-    public string BaseUrl { get; }
-    public ConcurrentQueue<string> Requests { get; } = new();
-    public const string PatchList = "<a href=\"1001.7z\">1001.7z</a> 01-Jan-2025 10:00 10\n<a href=\"1002.7z\">1002.7z</a>\n<a href=\"1003.7z\">1003.7z</a>\n<a href=\"5001.7z\">5001.7z</a>";
-
-    public DownloadServer()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        BaseUrl = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
-        probe.Stop();
-
-        var sevenZip = ApplicationServicesTests.Build(BaseUrl, Root).GetRequiredService<IPlatformService>()
-            .Get7ZipExecutablePaths().First(File.Exists);
-        Pack(sevenZip, "client.7z", ("Conquer.exe", "#!/bin/sh\n"), ("version.dat", "1000"));
-        foreach (var id in new[] { 1001, 1002, 1003 })
-            Pack(sevenZip, $"{id}.7z", ($"patch{id}.txt", id.ToString()));
-
-        _listener.Prefixes.Add(BaseUrl + "/");
-        _listener.Start();
-        _ = Task.Run(ServeAsync);
-    }
-
-    private void Pack(string sevenZip, string name, params (string File, string Text)[] files)
-    {
-        var source = Directory.CreateDirectory(Path.Combine(Root, name + ".src")).FullName;
-        foreach (var (file, text) in files) File.WriteAllText(Path.Combine(source, file), text);
-        var psi = new ProcessStartInfo(sevenZip) { ArgumentList = { "a", Path.Combine(Root, name), "*" }, WorkingDirectory = source, RedirectStandardOutput = true };
-        using var process = Process.Start(psi)!;
-        process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-    }
-
-    private async Task ServeAsync()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext context;
-            try { context = await _listener.GetContextAsync(); } catch { return; }
-            var path = context.Request.Url!.AbsolutePath;
-            Requests.Enqueue(path);
-            var file = Path.Combine(Root, Path.GetFileName(path));
-            var body = path == "/patches/" ? Encoding.UTF8.GetBytes(PatchList) : File.Exists(file) ? File.ReadAllBytes(file) : null;
-            var range = context.Request.Headers["Range"];
-            context.Response.StatusCode = body == null ? 404 : range is null or "bytes=0-" ? 200 : 416;
-            if (context.Response.StatusCode == 200)
-            {
-                context.Response.ContentLength64 = body!.Length;
-                await context.Response.OutputStream.WriteAsync(body);
-            }
-            context.Response.Close();
-        }
-    }
-
-    public void Dispose()
-    {
-        _listener.Close();
-        Directory.Delete(Root, true);
-    }
-}
-
-/// <summary>
-/// Tests that move HOME run alone.
-/// </summary>
-[CollectionDefinition(nameof(ApplicationAppData), DisableParallelization = true)]
-public class ApplicationAppData;
-
-[Collection(nameof(ApplicationAppData))]
-public class ApplicationServicesTests(DownloadServer server) : IClassFixture<DownloadServer>, IDisposable
+[Collection(StandInCollection.Name)]
+public class ApplicationServicesTests(StandIn server) : IDisposable
 {
     private readonly List<string> _homes = [];
 
@@ -108,7 +30,7 @@ public class ApplicationServicesTests(DownloadServer server) : IClassFixture<Dow
         {
             ["CmsBaseUrl"] = baseUrl,
             ["DownloadsBaseUrl"] = baseUrl,
-            ["ClientFileName"] = "client.7z"
+            ["ClientFileName"] = "GameClient.7z"
         }).Build();
         var provider = new ServiceCollection().AddSingleton<IConfiguration>(config)
             .AddApplicationServices().AddInfrastructureServices(config).BuildServiceProvider();
@@ -173,15 +95,13 @@ public class ApplicationServicesTests(DownloadServer server) : IClassFixture<Dow
         provider.GetRequiredService<IProgressService>().ProgressUpdates.Subscribe(progress);
         var software = provider.GetRequiredService<IPrimalSoftwareService>();
 
-        Assert.True(await software.CheckAndInstallAsync("Modern", "Alpha", 1002, CancellationToken.None));
+        Assert.True(await software.CheckAndInstallAsync("Modern", "Alpha", 1001, CancellationToken.None));
 
         var client = Assert.Single(await software.GetClientsByGameTypeAsync("modern"));
-        Assert.Equal(("Alpha", "Alpha", 1002, false), (client.ClientName, client.ClientKey, client.CurrentVersion, client.IsImported));
+        Assert.Equal(("Alpha", "Alpha", 1001, false), (client.ClientName, client.ClientKey, client.CurrentVersion, client.IsImported));
         Assert.True(File.Exists(Path.Combine(client.ClientPath!, "Conquer.exe")));
-        Assert.True(File.Exists(Path.Combine(client.ClientPath!, "patch1002.txt")));
-        Assert.False(File.Exists(Path.Combine(client.ClientPath!, "patch1003.txt")));
-        Assert.Contains("/modern/client/client.7z", server.Requests);
-        Assert.Contains("/modern/patches/1001.7z", server.Requests);
+        Assert.True(File.Exists(Path.Combine(client.ClientPath!, "data", "patch1001.txt")));
+        Assert.False(File.Exists(Path.Combine(client.ClientPath!, "data", "patch1002.txt")));
         Assert.Contains(progress.Seen, p => p.Tag == "Alpha" && p.PercentComplete == 100f);
 
         var restarted = Build(home).GetRequiredService<IPrimalSoftwareService>();
@@ -201,7 +121,7 @@ public class ApplicationServicesTests(DownloadServer server) : IClassFixture<Dow
         Assert.True(client.IsImported);
         Assert.Equal(["modern/1000/7", "modern/1001/0"], (await software.GetAllClientGroupsAsync()).Keys.Order());
 
-        Assert.Equal(1002, await software.CheckIfUpdateAvailableAsync(client, 1002));
+        Assert.Equal(1002, await software.CheckIfUpdateAvailableAsync(client, 5001));
         Assert.True(client.NeedsUpdate);
         Assert.Equal(0, await software.CheckIfUpdateAvailableAsync(client, 1001));
         Assert.False(client.NeedsUpdate);
@@ -209,15 +129,15 @@ public class ApplicationServicesTests(DownloadServer server) : IClassFixture<Dow
         string? patchedType = null;
         var completed = new List<string?>();
         software.PatchingCompleted += type => patchedType = type;
-        await software.AppendPatchAsync(1003, "modern", c => completed.Add(c.ClientName));
+        await software.AppendPatchAsync(1002, "modern", c => completed.Add(c.ClientName));
 
         Assert.Equal("modern", patchedType);
         Assert.Equal(["[I] New", "[I] Old"], completed.Order());
-        Assert.Equal(["1003", "7"], File.ReadAllLines(Path.Combine(older, "version.dat")));
-        Assert.True(File.Exists(Path.Combine(older, "patch1001.txt")));
-        Assert.False(File.Exists(Path.Combine(newer, "patch1001.txt")));
-        Assert.True(File.Exists(Path.Combine(newer, "patch1003.txt")));
-        Assert.Equal(["modern/1003/0", "modern/1003/7"], (await software.GetAllClientGroupsAsync()).Keys.Order());
+        Assert.Equal(["1002", "7"], File.ReadAllLines(Path.Combine(older, "version.dat")));
+        Assert.True(File.Exists(Path.Combine(older, "data", "patch1001.txt")));
+        Assert.False(File.Exists(Path.Combine(newer, "data", "patch1001.txt")));
+        Assert.True(File.Exists(Path.Combine(newer, "data", "patch1002.txt")));
+        Assert.Equal(["modern/1002/0", "modern/1002/7"], (await software.GetAllClientGroupsAsync()).Keys.Order());
     }
 
     [Fact]
