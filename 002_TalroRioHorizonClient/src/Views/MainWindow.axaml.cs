@@ -132,7 +132,7 @@ public partial class MainWindow : Window
     {
         TutorialCard.SetStep(step, index, _tutorial!.TotalSteps);
         var target = string.IsNullOrEmpty(step.TargetElementName) ? null : this.GetVisualDescendants().OfType<Control>()
-            .FirstOrDefault(c => c.Name == step.TargetElementName && c.IsEffectivelyVisible);
+            .FirstOrDefault(c => (c.Name == step.TargetElementName || Equals(c.Tag, step.TargetElementName)) && c.IsEffectivelyVisible);
         var r = target?.TranslatePoint(default, this) is { } p ? new Rect(p, target.Bounds.Size) : default;
         _tutorial.UpdateSpotlightBounds(r);
 
@@ -148,6 +148,8 @@ public partial class MainWindow : Window
                 TutorialCardPosition.Right => (r.Right + 12, r.Y),
                 _ => (r.X, r.Bottom + 12)
             };
+        // With no room above its target (Above, TopLeft) the card goes below it where it fits.
+        if (target != null && y < 0 && r.Bottom + 12 + size.Height <= Bounds.Height) y = r.Bottom + 12;
         Canvas.SetLeft(TutorialCard, Math.Clamp(x, 0, Math.Max(0, Bounds.Width - size.Width)));
         Canvas.SetTop(TutorialCard, Math.Clamp(y, 0, Math.Max(0, Bounds.Height - size.Height)));
         TutorialCard.FocusNextButton();
