@@ -16,7 +16,7 @@ public class PlatformConfigurationService(ILoggingService logger) : IPlatformCon
     private const string DesktopFileName = "talrorio-primal.desktop";
 
     private static string DesktopFilePath => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "applications", DesktopFileName);
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "applications", DesktopFileName);
 
     /// <summary>
     /// True when the entry on disk is the one this program would write, so a moved program is
@@ -56,9 +56,15 @@ public class PlatformConfigurationService(ILoggingService logger) : IPlatformCon
     {
         var process = Environment.ProcessPath ?? "dotnet";
         var exec = Path.GetFileNameWithoutExtension(process) == "dotnet"
-            ? $"\"{process}\" \"{Assembly.GetEntryAssembly()?.Location}\""
-            : $"\"{process}\"";
+            ? $"{Quote(process)} {Quote(Assembly.GetEntryAssembly()?.Location ?? "")}"
+            : Quote(process);
         return "[Desktop Entry]\nType=Application\nName=TalroRio Launcher\n" +
                $"Exec={exec} %u\nTerminal=false\nNoDisplay=true\nMimeType=x-scheme-handler/primal;\n";
     }
+
+    /// <summary>
+    /// xdg-open without a desktop runs the Exec line's first word as it stands, quotes and all, so
+    /// only a path with a space is quoted.
+    /// </summary>
+    private static string Quote(string path) => path.Contains(' ') ? $"\"{path}\"" : path;
 }
