@@ -293,6 +293,8 @@ public class App : Avalonia.Application
             logger?.LogDebug("STARTUP", $"OnFrameworkInit: AutoUpdateManager start = {stepSw.Elapsed.TotalMilliseconds:F1} ms");
 
             desktop.ShutdownRequested += OnShutdownRequested;
+            // Shutdown() (Exit, the tray's Exit, closing the window) raises only Exit, not ShutdownRequested.
+            desktop.Exit += (s, _) => OnShutdownRequested(s, new ShutdownRequestedEventArgs());
 
             stepSw.Restart();
             TalroRio.Horizon.Client.Helpers.CrashLogger.Write("Constructing MainWindow");
@@ -310,8 +312,12 @@ public class App : Avalonia.Application
             // CleanupStaleBetaClientsAsync and ValidateFavoritesOnStartupAsync, because both read
             // stateService.Servers. If it had not run, cleanup would see zero servers and do
             // nothing, and validation would treat every favourite server as invalid.
+            var postShowStarted = false;
             mainWindow.Opened += async (sender, args) =>
             {
+                // Opened comes again each time the window is shown from the tray; this work runs once.
+                if (postShowStarted) return;
+                postShowStarted = true;
                 var openedTotalSw = System.Diagnostics.Stopwatch.StartNew();
                 var openedStepSw = new System.Diagnostics.Stopwatch();
                 logger?.LogDebug("STARTUP", "MainWindow.Opened: post-show async work begin");
