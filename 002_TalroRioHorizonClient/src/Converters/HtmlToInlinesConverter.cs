@@ -47,9 +47,10 @@ public class HtmlToInlinesConverter : IValueConverter
 
         var matches = tagRegex.Matches(html);
         // Matches are found once up front, so tags inside a span already handled still come up;
-        // the currentPos checks skip their text, but br and p inside that span are still acted on.
+        // they are skipped, as the nested call has acted on them.
         foreach (Match match in matches)
         {
+            if (match.Index < currentPos) continue;
             // Add text before the tag
             if (match.Index > currentPos)
             {
