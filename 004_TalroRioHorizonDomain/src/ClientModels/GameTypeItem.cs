@@ -1,13 +1,23 @@
 namespace TalroRio.Horizon.Domain.ClientModels;
 
-public class GameTypeItem
+public class GameTypeItem : System.ComponentModel.INotifyPropertyChanged
 {
+    private bool _isActive;
+
     public string GameType { get; set; } = string.Empty;
     public string DisplayName { get; set; } = string.Empty;
     public string Description { get; set; } = string.Empty;
     public string IconPath { get; set; } = string.Empty;
     public bool IsAvailable { get; set; } = true;
-    public bool IsActive { get; set; } = false;
+    /// <summary>
+    /// Notifies, because the tab's highlight follows it after the item is shown.
+    /// </summary>
+    public bool IsActive
+    {
+        get => _isActive;
+        set { _isActive = value; PropertyChanged?.Invoke(this, new(nameof(IsActive))); }
+    }
+    public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
     
     /// <summary>
     /// Gets the appropriate icon resource path for a given game type.

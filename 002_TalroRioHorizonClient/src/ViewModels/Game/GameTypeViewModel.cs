@@ -46,9 +46,14 @@ public class GameTypeViewModel : ViewModelBase
 
         // Subscribe to state changes
         _stateService.GameTypeChanged += OnGameTypeChanged;
+        _stateService.ServerChanged += OnServerChanged;
         // Unsubscribes on dispose; the state service can outlive this view model, and without this
         // it would keep it alive.
-        Disposables.Add(System.Reactive.Disposables.Disposable.Create(() => _stateService.GameTypeChanged -= OnGameTypeChanged));
+        Disposables.Add(System.Reactive.Disposables.Disposable.Create(() =>
+        {
+            _stateService.GameTypeChanged -= OnGameTypeChanged;
+            _stateService.ServerChanged -= OnServerChanged;
+        }));
 
         // Don't load game types here - wait for OnActivated to be called when navigation completes
         // This ensures all servers from ALL channels are loaded before we check for available game types
@@ -67,7 +72,8 @@ public class GameTypeViewModel : ViewModelBase
         // Only load if we haven't already loaded them
         if (!_isInitialized)
         {
-            // Loading runs once; servers added after the first activation do not add game types.
+            // Loading runs once; servers added after the first activation do not add game types
+            // (unless it found none: see OnServerChanged).
             LoadAvailableGameTypes();
         }
         else
@@ -128,6 +134,16 @@ public class GameTypeViewModel : ViewModelBase
         {
             Console.WriteLine($"GameTypeViewModel: Error loading available game types: {ex.Message}");
         }
+    }
+
+    /// <summary>
+    /// At start the servers load after the view first activates, so while no game types were found
+    /// they are read again once a server is chosen (on the UI thread: GameTypes is bound).
+    /// </summary>
+    private void OnServerChanged(PrimalServer? server)
+    {
+        if (server != null && GameTypes.Count == 0)
+            Avalonia.Threading.Dispatcher.UIThread.Post(LoadAvailableGameTypes);
     }
 
     private void OnGameTypeChanged(string gameType)
