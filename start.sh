@@ -6,6 +6,7 @@ cd "$(dirname "$0")"
 need=()
 command -v 7zz >/dev/null || command -v 7z >/dev/null || command -v 7za >/dev/null || need+=(7zip)
 command -v xdg-mime >/dev/null || need+=(xdg-utils)
+command -v aplay >/dev/null || need+=(alsa-utils)
 [ -n "${DISPLAY:-}" ] || command -v xvfb-run >/dev/null || need+=(xvfb xauth)
 if [ ${#need[@]} -gt 0 ]; then apt-get update -qq && apt-get install -y -qq "${need[@]}" >/dev/null; fi
 dotnet build -v q --nologo 005_TalroRio/TalroRio.Horizon.Client.Desktop.csproj
