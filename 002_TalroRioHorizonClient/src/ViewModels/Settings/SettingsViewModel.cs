@@ -340,8 +340,8 @@ namespace TalroRio.Horizon.Client.ViewModels.Settings
                 // import display & audio settings
                 if (result.ImportDisplayAudio)
                 {
-                    filesCopied += CopySettingsFile(sourcePath, targetPath, System.IO.Path.Combine("ini", "GameSetup.Ini"));
-                    filesCopied += CopySettingsFile(sourcePath, targetPath, System.IO.Path.Combine("ini", "flashLogin.ini"));
+                    filesCopied += CopySettingsFile(sourcePath, targetPath, System.IO.Path.Combine("ini", "GameSetUp.ini"));
+                    filesCopied += CopySettingsFile(sourcePath, targetPath, System.IO.Path.Combine("ini", "flashlogin.ini"));
                 }
 
                 // filesCopied counts files that existed in the source, from 0 up to 6. With
