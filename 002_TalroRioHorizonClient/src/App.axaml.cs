@@ -456,9 +456,8 @@ public class App : Avalonia.Application
             {
                 logger?.LogDebug("APP", "Step 3: Applying pending update on close");
                 logger?.LogInfo("APP", "Applying pending update on close");
-                // The returned task is not awaited, so the shutdown sequence carries on while the
-                // update is being applied.
-                _autoUpdateManager.ApplyPendingUpdateAsync();
+                // Waited for off the UI thread: the cleanup below would delete the update's files.
+                System.Threading.Tasks.Task.Run(_autoUpdateManager.ApplyPendingUpdateAsync).Wait();
             }
             else
             {

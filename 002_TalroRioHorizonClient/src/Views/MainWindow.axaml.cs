@@ -46,7 +46,7 @@ public partial class MainWindow : Window
         {
             _tray.OpenRequested += () => Avalonia.Threading.Dispatcher.UIThread.Post(ForceRestoreFromTray);
             _tray.ExitRequested += () => Avalonia.Threading.Dispatcher.UIThread.Post(() =>
-                (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Shutdown());
+                (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.TryShutdown());
             _tray.FavoriteLaunchRequested += favorite => Avalonia.Threading.Dispatcher.UIThread.Post(() =>
             {
                 ForceRestoreFromTray();

@@ -327,7 +327,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Settings
                 var versionInfo = FileVersionInfo.GetVersionInfo(processPath);
                 if (versionInfo.FileMajorPart != 0 || versionInfo.FileMinorPart != 0 || versionInfo.FileBuildPart != 0)
                 {
-                    return new Version(versionInfo.FileMajorPart, versionInfo.FileMinorPart, versionInfo.FileBuildPart);
+                    return new Version(versionInfo.FileMajorPart, versionInfo.FileMinorPart, versionInfo.FileBuildPart, versionInfo.FilePrivatePart);
                 }
             }
 

@@ -99,13 +99,13 @@ namespace TalroRio.Horizon.Application.Software.Launcher
                 var versionInfo = FileVersionInfo.GetVersionInfo(processPath);
                 if (versionInfo.FileMajorPart != 0 || versionInfo.FileMinorPart != 0 || versionInfo.FileBuildPart != 0)
                 {
-                    return $"{versionInfo.FileMajorPart}.{versionInfo.FileMinorPart}.{versionInfo.FileBuildPart}";
+                    return $"{versionInfo.FileMajorPart}.{versionInfo.FileMinorPart}.{versionInfo.FileBuildPart}.{versionInfo.FilePrivatePart}";
                 }
             }
 
             // Fallback for environments where the native process/file version metadata is unavailable.
             var version = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
-            return version?.ToString(3) ?? "0.0.0";
+            return version?.ToString() ?? "0.0.0";
         }
 
         public async Task<UpdateInfo?> CheckForUpdatesAsync(CancellationToken ct = default)

@@ -561,7 +561,7 @@ public class TopBarViewModel : ViewModelBase
 
         if (Avalonia.Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
-            desktop.Shutdown();
+            desktop.TryShutdown();
         }
     }
 
