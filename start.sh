@@ -7,10 +7,11 @@ need=()
 command -v 7zz >/dev/null || command -v 7z >/dev/null || command -v 7za >/dev/null || need+=(7zip)
 command -v xdg-mime >/dev/null || need+=(xdg-utils)
 command -v aplay >/dev/null || need+=(alsa-utils)
+command -v curl >/dev/null || need+=(curl)
 [ -n "${DISPLAY:-}" ] || command -v xvfb-run >/dev/null || need+=(xvfb xauth)
 if [ ${#need[@]} -gt 0 ]; then apt-get update -qq && apt-get install -y -qq "${need[@]}" >/dev/null; fi
-dotnet build -v q --nologo 005_TalroRio/TalroRio.Horizon.Client.Desktop.csproj
-dotnet build -v q --nologo stubs/PortalServer/PortalServer.csproj
+dotnet build -v q --nologo "-clp:ErrorsOnly;NoSummary" 005_TalroRio/TalroRio.Horizon.Client.Desktop.csproj
+dotnet build -v q --nologo "-clp:ErrorsOnly;NoSummary" stubs/PortalServer/PortalServer.csproj
 dotnet stubs/PortalServer/bin/Debug/net10.0/PortalServer.dll --port 5080 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
