@@ -42,9 +42,11 @@ public sealed class StandIn : IDisposable
     /// Points HOME and XDG_CONFIG_HOME at a new temporary folder (the folder must exist, or .NET gives
     /// "" for the application data folder) and builds the launcher's services against the stand-in.
     /// </summary>
-    public ServiceProvider Build(out string home)
+    public ServiceProvider Build(out string home) => Build(home = Directory.CreateTempSubdirectory("talrorio-home").FullName);
+
+    /// <summary>The same on a data folder given, as a restart of the launcher finds it.</summary>
+    public ServiceProvider Build(string home)
     {
-        home = Directory.CreateTempSubdirectory("talrorio-home").FullName;
         Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(home, ".config")).FullName);
         var configuration = new ConfigurationBuilder()

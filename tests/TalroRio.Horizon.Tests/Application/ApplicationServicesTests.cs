@@ -2,13 +2,10 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Text;
 using System.Text.Json;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using TalroRio.Horizon.Application.Extensions;
 using TalroRio.Horizon.Domain.ClientModels;
 using TalroRio.Horizon.Domain.Interfaces;
 using TalroRio.Horizon.Domain.ServerModels;
-using TalroRio.Horizon.Infrastructure.Extensions;
 
 namespace TalroRio.Horizon.Tests.Application;
 
@@ -18,28 +15,15 @@ public class ApplicationServicesTests(StandIn server) : IDisposable
     private readonly List<string> _homes = [];
 
     /// <summary>
-    /// The app's own registrations with the in-memory settings the launcher reads; the services
-    /// that fix their data folder are built at once, while HOME points at this test's folder.
+    /// The services that fix their data folder are built at once, while HOME points at this test's folder.
     /// </summary>
-    internal static ServiceProvider Build(string baseUrl, string home)
+    private ServiceProvider Build(string? home = null)
     {
-        Environment.SetEnvironmentVariable("HOME", home);
-        // The folder must exist, or the app data folder reads as "" (the working directory).
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(home, ".config")).FullName);
-        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["CmsBaseUrl"] = baseUrl,
-            ["DownloadsBaseUrl"] = baseUrl,
-            ["ClientFileName"] = "GameClient.7z"
-        }).Build();
-        var provider = new ServiceCollection().AddSingleton<IConfiguration>(config)
-            .AddApplicationServices().AddInfrastructureServices(config).BuildServiceProvider();
+        var provider = server.Build(home ?? NewHome());
         provider.GetRequiredService<IPrimalSoftwareService>();
         provider.GetRequiredService<IAccountService>();
         return provider;
     }
-
-    private ServiceProvider Build(string? home = null) => Build(server.BaseUrl, home ?? NewHome());
 
     private string NewHome()
     {

@@ -28,7 +28,7 @@ public class ShellTests(StandIn standIn)
 
         Assert.True(completed);
         Assert.False(setup.IsVisible);
-        using var restarted = Restart(home);
+        using var restarted = standIn.Build(home);
         Assert.False(restarted.GetRequiredService<FirstStartupViewModel>().ShouldShow());
         Assert.False(restarted.GetRequiredService<ILauncherSettingsService>().Settings.MinimizeToTray);
     }
@@ -61,7 +61,7 @@ public class ShellTests(StandIn standIn)
         Assert.Null(guide.CurrentStep);
         Assert.False(guide.IsSpotlightVisible);
 
-        using var restarted = Restart(home);
+        using var restarted = standIn.Build(home);
         var again = restarted.GetRequiredService<ITutorialService>();
         // The completion is saved in the background.
         for (var i = 0; i < 50 && await again.ShouldShowTutorialAsync(); i++) await Task.Delay(100);
@@ -105,16 +105,5 @@ public class ShellTests(StandIn standIn)
         Assert.Contains($"Exec={Environment.ProcessPath} ", entry);
         Assert.Contains("MimeType=x-scheme-handler/primal;", entry);
         Assert.True(platform.IsConfigured());
-    }
-
-    /// <summary>
-    /// The launcher's services built again on the same data folder, as a restart finds it.
-    /// </summary>
-    private ServiceProvider Restart(string home)
-    {
-        var services = standIn.Build(out _);
-        Environment.SetEnvironmentVariable("HOME", home);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
-        return services;
     }
 }
