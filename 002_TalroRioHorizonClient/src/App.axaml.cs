@@ -293,7 +293,7 @@ public class App : Avalonia.Application
             logger?.LogDebug("STARTUP", $"OnFrameworkInit: AutoUpdateManager start = {stepSw.Elapsed.TotalMilliseconds:F1} ms");
 
             desktop.ShutdownRequested += OnShutdownRequested;
-            // Shutdown() (Exit, the tray's Exit, closing the window) raises only Exit, not ShutdownRequested.
+            // Closing the main window ends through Shutdown(), which raises only Exit, not ShutdownRequested.
             desktop.Exit += (s, _) => OnShutdownRequested(s, new ShutdownRequestedEventArgs());
 
             stepSw.Restart();

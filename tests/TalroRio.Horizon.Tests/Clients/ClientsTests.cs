@@ -53,7 +53,7 @@ public class ClientsTests(StandIn standIn)
     [AvaloniaFact]
     public async Task Install_ThroughCreationToast_ThenManageClientsUninstalls()
     {
-        using var services = standIn.Build(out _);
+        using var services = standIn.Build(out var home);
         var (clients, window) = await Start(services);
         var progress = new List<ProgressInfo>();
         using var watch = services.GetRequiredService<IProgressService>().ProgressUpdates.Subscribe(progress.Add);
@@ -73,6 +73,10 @@ public class ClientsTests(StandIn standIn)
         Assert.Equal(1002, client.CurrentVersion);
         Assert.True(File.Exists(Path.Combine(client.ClientPath!, "data", "patch1002.txt")));
         Assert.Contains(progress, p => p.Tag == "Alpha" && p.Status == OperationStatus.Extracting);
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            services.GetRequiredService<IPrimalSoftwareService>().CheckAndInstallAsync("Modern", "Alpha", 0, CancellationToken.None));
+        using (var restarted = standIn.Build(home))
+            Assert.Contains(await restarted.GetRequiredService<IPrimalSoftwareService>().GetClientsByGameTypeAsync("modern"), c => c.ClientPath == client.ClientPath);
 
         var manage = services.GetRequiredService<ManageClientsViewModel>();
         await manage.RefreshCommand.Execute().ToTask();
@@ -93,14 +97,19 @@ public class ClientsTests(StandIn standIn)
         var (clients, window) = await Start(services);
         var folder = Path.Combine(home, "Game");
         System.Diagnostics.Process.Start("cp", ["-r", Path.Combine(StandIn.Root, "stubs/GameClient"), folder])!.WaitForExit();
+        File.WriteAllText(Path.Combine(folder, "version.dat"), "1000\n7\n");
+        var software = services.GetRequiredService<IPrimalSoftwareService>();
 
-        Assert.True(await services.GetRequiredService<IPrimalSoftwareService>().ImportExistingClientAsync(folder, "Old", "modern"));
+        Assert.True(await software.ImportExistingClientAsync(folder, "Old", "modern"));
+        Assert.False(await software.ImportExistingClientAsync(folder, "Again", "modern"));
+        Assert.False(await software.ImportExistingClientAsync(Path.Combine(folder, "missing"), "Missing", "modern"));
         await clients.ReloadClientsAsync();
         await clients.ClientCheckUpdatesCommand.Execute().ToTask();
         Assert.Equal(("[I] Old", 1000, true), (clients.SelectedClient!.ClientName, clients.SelectedClient.CurrentVersion, clients.NeedsUpdate));
 
         await clients.UpdateClientCommand.Execute().ToTask();
-        Assert.Equal("1002", File.ReadAllText(Path.Combine(folder, "version.dat")).Trim());
+        // The patch number replaces the first line only.
+        Assert.Equal(["1002", "7"], File.ReadAllLines(Path.Combine(folder, "version.dat")));
         Assert.False(clients.NeedsUpdate);
 
         await clients.ClearClientLogsCommand.Execute(clients.SelectedClient).ToTask();
@@ -108,10 +117,13 @@ public class ClientsTests(StandIn standIn)
         clients.OpenSelectedClientConfigurationCommand.Execute(clients.SelectedClient).Subscribe();
         Assert.Equal("[I] Old", ((SettingsViewModel)services.GetRequiredService<INavigationService>().CurrentView).SelectedClient?.ClientName);
 
+        var favorites = services.GetRequiredService<IFavoritesService>();
+        await favorites.AddFavoriteAsync(services.GetRequiredService<IStateService>().SelectedServer, clients.SelectedClient);
         var removing = clients.RemoveSelectedClientCommand.Execute(clients.SelectedClient).ToTask();
         Click(await Toast<ConfirmationToastCard>(window), "ConfirmButton");
         await removing;
         Assert.True(File.Exists(Path.Combine(folder, "Conquer.exe")));
+        Assert.Empty(await favorites.GetFavoritesAsync());
         Assert.True(clients.NeedsInstall);
         window.Close();
     }

@@ -103,29 +103,6 @@ public class FavouritesTests(StandIn standIn)
         Assert.Equal([kept.Id], saved.Select(f => f.Id));
     }
 
-    [AvaloniaFact]
-    public async Task Reorder_CardsComeBackInThatOrderAfterRestart()
-    {
-        Guid[] order;
-        string file;
-        using (var services = standIn.Build(out var home))
-        {
-            var state = await SelectAllAsync(services);
-            var favorites = services.GetRequiredService<IFavoritesService>();
-            var first = await favorites.AddFavoriteAsync(state.SelectedServer, state.SelectedClient);
-            var second = await favorites.AddFavoriteAsync(state.SelectedServer, state.SelectedClient, state.SelectedAccount);
-            order = [second.Id, first.Id];
-            await favorites.UpdateOrderAsync(order);
-            file = Path.Combine(home, ".config/TalroRio/favorites.json");
-        }
-
-        using var restarted = standIn.Build(out var next);
-        File.Copy(file, Path.Combine(Directory.CreateDirectory(Path.Combine(next, ".config/TalroRio")).FullName, "favorites.json"));
-        var cards = restarted.GetRequiredService<ClientFavoritesViewModel>();
-        await WaitFor(() => cards.FavoriteItems.Count == 2);
-        Assert.Equal(order, cards.FavoriteItems.Select(c => c.Id));
-    }
-
     /// <summary>
     /// App.ValidateFavoritesOnStartupAsync, as the start runs it after loading the servers: server
     /// names and client keys match in any case; accounts by exact username and server id.

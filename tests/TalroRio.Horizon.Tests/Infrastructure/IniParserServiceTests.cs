@@ -4,10 +4,10 @@ namespace TalroRio.Horizon.Tests.Infrastructure;
 
 public class IniParserServiceTests
 {
-    private const string Text = "; tuning\nVersion = 2\n[Resolution]\nWidth=1024\nHeight = 768\n[bgMusic]\nVolume=50\n";
+    private const string Text = ";;; tuning\nVersion = 2\n[ Resolution ]\n  Width =  800 \nWidth=1024\nHeight = 768\n\tNote = a = b\n[bgMusic]\nVolume=50\n";
 
     [Fact]
-    public void Parses_writes_and_reads_back_with_a_backup()
+    public void Parses_trimmed_taking_the_last_of_duplicate_keys_writes_and_reads_back_with_a_backup()
     {
         var dir = TempDirs.New();
         var path = Path.Combine(dir, "GameSetUp.ini");
@@ -18,6 +18,7 @@ public class IniParserServiceTests
         Assert.Equal("2", doc.GetGlobalValue("Version"));
         Assert.Equal(768, doc.GetSection("resolution")!.GetIntValue("Height"));
         Assert.Equal("Width", doc.Sections["Resolution"].Keys.Keys.First());
+        Assert.Equal(("1024", "a = b"), (doc.GetValue("Resolution", "Width"), doc.GetValue("Resolution", "Note")));
 
         doc.GetOrGetCreateSection("Resolution").SetValue("Width", "1280");
         doc.RemoveSection("bgMusic");
@@ -28,7 +29,7 @@ public class IniParserServiceTests
         Assert.Equal("1280", again!.GetValue("Resolution", "Width"));
         Assert.Equal("2", again.GetGlobalValue("Version"));
         Assert.False(again.HasSection("bgMusic"));
-        Assert.Contains("; tuning", File.ReadAllText(path));
+        Assert.StartsWith("; tuning\n", File.ReadAllText(path));
     }
 
     [Fact]
@@ -38,6 +39,9 @@ public class IniParserServiceTests
         var strict = new IniParserService(';');
         Assert.Throws<InvalidDataException>(() => strict.Parse(bad));
         Assert.Throws<InvalidDataException>(() => strict.Parse("[A]\n[A]\n"));
+        Assert.Throws<InvalidDataException>(() => new IniParserService(';', false).Parse("[A]\nx=1\nx=2\n"));
+        Assert.Throws<InvalidDataException>(() => strict.Parse("=1\n"));
+        Assert.Throws<ArgumentException>(() => strict.Parse(" \n"));
         Assert.False(strict.TryParse("   ", out _));
         Assert.False(strict.TryParseFile(Path.Combine(TempDirs.New(), "missing.ini"), out _));
 

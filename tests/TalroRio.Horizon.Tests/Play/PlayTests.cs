@@ -109,10 +109,15 @@ public class PlayTests(StandIn standIn)
     {
         var services = standIn.Build(out var home);
         var client = await ChooseAsync(services, home, route: 0);
+        var connect = Path.Combine(client.ClientPath!, "connect.json");
+        File.WriteAllText(connect, "{ broken");
         var launch = await services.GetRequiredService<IPrimalClientService>().LaunchGameClientWithCheckAsync(client, LaunchOptions.QuickLogin,
             new LoginInfo { Username = "bob", Key = "pw42", CharacterName = "Hero" });
         Assert.Equal(LaunchStatus.Success, launch.Status);
         Assert.EndsWith("args=qln bob pw42 0 0 Hero\n", await LaunchArgsAsync(client, "bob"));
+        // An unreadable connect.json is written anew.
+        using (var written = JsonDocument.Parse(File.ReadAllText(connect)))
+            Assert.Equal(2, written.RootElement.GetProperty("ServerCount").GetInt32());
         var pid = Assert.Single(services.GetRequiredService<IGameSessionService>().ActiveSessions).MainProcessId;
         services.Dispose();
 
@@ -162,24 +167,47 @@ public class PlayTests(StandIn standIn)
         await ChooseAsync(services, home, route: 0);
         var store = services.GetRequiredService<IAccountService>();
         foreach (var (user, server) in new[] { ("alice", "Local Online"), ("bob", "Local Online"), ("carol", "Down Server") })
-            await store.SaveAccountAsync(new LoginInfo { Username = user, ServerId = server, ServerName = server, SaveUsername = true });
+            await store.SaveAccountAsync(new LoginInfo { Username = user, Key = "pw", ServerId = server, ServerName = server, SaveUsername = true });
+        Assert.False(await store.SaveAccountAsync(new LoginInfo { Username = "nobody", Key = "pw" }));
 
         var picker = services.GetRequiredService<AccountViewModel>();
         await picker.LoadAccountsAsync();
         Assert.Equal(["alice", "bob"], picker.Accounts.Select(a => a.Username).Order());
+        Assert.DoesNotContain(picker.Accounts, a => a.HasPassword);
         var manage = services.GetRequiredService<ManageAccountsViewModel>();
         while (manage.IsLoading) Dispatcher.UIThread.RunJobs();
         Assert.Equal(["Down Server:carol", "Local Online:alice,bob"],
             manage.AccountGroups.Select(g => g.ServerName + ":" + string.Join(",", g.Accounts.Select(a => a.Username))));
 
-        // Log out from the top bar's account menu.
+        // Log out from the top bar's account menu: the account's favourites go with it.
+        var state = services.GetRequiredService<IStateService>();
+        var favorites = services.GetRequiredService<IFavoritesService>();
+        await favorites.AddFavoriteAsync(state.SelectedServer, state.SelectedClient, picker.Accounts.Single(a => a.Username == "bob"));
         var topBar = services.GetRequiredService<TopBarViewModel>();
         await topBar.LogoutAccountCommand.Execute(picker.Accounts.Single(a => a.Username == "bob"));
         for (var i = 0; i < 50 && picker.Accounts.Count > 1; i++) { await Task.Delay(20); Dispatcher.UIThread.RunJobs(); }
         Assert.Equal("alice", Assert.Single(picker.Accounts).Username);
         Assert.Equal(["alice", "carol"], (await store.GetAccountsAsync()).Select(a => a.Username).Order());
+        Assert.Empty(await favorites.GetFavoritesAsync());
         await manage.RefreshCommand.Execute();
         Assert.Equal(2, manage.AccountGroups.Sum(g => g.Accounts.Count));
+    }
+
+    [Fact]
+    public async Task Sessions_EndOnlyWhenTheGameAndItsChildrenHaveExited()
+    {
+        using var services = standIn.Build(out _);
+        var sessions = services.GetRequiredService<IGameSessionService>();
+        var ended = new TaskCompletionSource<GameSessionResult>();
+        sessions.SessionEnded += result => ended.TrySetResult(result);
+        using var game = Process.Start("sh", ["-c", "sleep 3 & sleep 1.5"]);
+
+        sessions.StartSession(new PrimalClient { ClientName = "Alpha", GameType = "modern" }, game.Id);
+
+        Assert.True(sessions.IsGameTypeRunning("MODERN"));
+        var ending = await ended.Task.WaitAsync(TimeSpan.FromSeconds(15));
+        Assert.True(ending.Duration >= TimeSpan.FromSeconds(2.5), ending.Duration.ToString());
+        Assert.False(sessions.IsGameRunning);
     }
 
     [Fact]

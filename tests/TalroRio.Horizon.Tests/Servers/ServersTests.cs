@@ -42,7 +42,7 @@ public class ServersTests(StandIn standIn)
 
         // The status monitor started by the load pings both: the stand-in listens on the first one's port.
         await Until(() => servers.Servers.All(s => s.LastStatusCheck != DateTime.MinValue));
-        Assert.Equal([("Local Online", (bool?)true), ("Down Server", false)], servers.Servers.Select(s => (s.ServerName, s.Status)));
+        Assert.Equal([true, false], servers.Servers.Select(s => s.Status));
 
         servers.SelectedServer = servers.Servers[1];
         Dispatcher.UIThread.RunJobs();

@@ -151,22 +151,6 @@ public class GameSettingsTests(StandIn standIn)
     }
 
     [Fact]
-    public void Ini_parser_keeps_comments_takes_the_last_of_duplicate_keys_and_trims()
-    {
-        var parser = new IniParserService();
-        var doc = parser.Parse(";;; video\n[ Resolution ]\n  Width =  800 \nWidth=1024\n\tNote = a = b\n");
-        var section = doc.GetSection("Resolution")!;
-        Assert.Equal("1024", section.GetValue("Width"));
-        Assert.Equal("a = b", section.GetValue("Note"));
-        var path = Path.Combine(TempDirs.New(), "GameSetUp.ini");
-        parser.WriteToFile(doc, path);
-        Assert.StartsWith("; video\n[Resolution]", File.ReadAllText(path));
-        Assert.Throws<InvalidDataException>(() => new IniParserService(';', false).Parse("[A]\nx=1\nx=2\n"));
-        Assert.Throws<InvalidDataException>(() => new IniParserService().Parse("=1\n"));
-        Assert.Throws<ArgumentException>(() => new IniParserService().Parse(" \n"));
-    }
-
-    [Fact]
     public void Effect_names_are_categorised_by_pattern_then_by_keyword()
     {
         var categorise = new EffectCategorizationService(null!, null!).CategorizeEffect;

@@ -1,3 +1,4 @@
+using System.Text;
 using Avalonia.Controls;
 using System.Reactive.Linq;
 using Avalonia.Headless.XUnit;
@@ -66,6 +67,25 @@ public class ShellTests(StandIn standIn)
         // The completion is saved in the background.
         for (var i = 0; i < 50 && await again.ShouldShowTutorialAsync(); i++) await Task.Delay(100);
         Assert.False(await again.ShouldShowTutorialAsync());
+    }
+
+    /// <summary>A primal:// link, as a start or a second start hands it on, saves the login it carries.</summary>
+    [Fact]
+    public async Task MagicLink_SavesTheLoginItCarries()
+    {
+        using var services = standIn.Build(out _);
+        var magicLinks = services.GetRequiredService<IMagicLinkService>();
+        bool? processed = null;
+        magicLinks.OnMagicLinkProcessed += ok => processed = ok;
+        var token = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"username\":\"eve\",\"serverId\":\"Alpha\",\"serverName\":\"Alpha\",\"key\":\"k?>\"}"))
+            .TrimEnd('=').Replace('+', '-').Replace('/', '_');
+
+        Assert.True(await magicLinks.ProcessMagicLinkAsync("primal://" + token + "/"));
+        Assert.True(processed);
+        Assert.Equal("k?>", (await services.GetRequiredService<IAccountService>().GetSavedCredentialsAsync("Alpha", "eve")).Key);
+
+        Assert.False(await magicLinks.ProcessMagicLinkAsync("primal://not*a*token"));
+        Assert.False(processed);
     }
 
     [AvaloniaFact]
