@@ -112,10 +112,12 @@ internal static class KeyDataExtensions
   {
     ArgumentNullException.ThrowIfNull( source );
 
-    // double.TryParse uses the current culture here, while SetValue(double) writes with the
-    // invariant culture, so on a comma-decimal system "1.5" written by SetValue may not read back
-    // as 1.5.
-    return double.TryParse( source.Value, out var result ) ? result : defaultValue;
+    // double.TryParse uses the invariant culture here, matching SetValue(double), so "1.5" written
+    // by SetValue reads back as 1.5 on any system.
+    return double.TryParse( source.Value,
+                            System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands,
+                            System.Globalization.CultureInfo.InvariantCulture,
+                            out var result ) ? result : defaultValue;
   }
 
   /// <summary>
@@ -128,7 +130,10 @@ internal static class KeyDataExtensions
   {
     ArgumentNullException.ThrowIfNull( source );
 
-    return double.TryParse( source.Value, out var result ) ? result : null;
+    return double.TryParse( source.Value,
+                            System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands,
+                            System.Globalization.CultureInfo.InvariantCulture,
+                            out var result ) ? result : null;
   }
 
   /// <summary>
