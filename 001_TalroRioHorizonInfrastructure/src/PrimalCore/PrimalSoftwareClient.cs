@@ -209,7 +209,7 @@ internal class PrimalSoftwareClient(
                 Report("Download retrying", 10f, $"API Error ({ex.StatusCode}) - Retry {retryCount}/{MAX_RETRIES}");
                 await Task.Delay(RETRY_DELAY_MS * retryCount, cancellationToken);
             }
-            catch (TaskCanceledException ex) when (ex.InnerException is TimeoutException && retryCount < MAX_RETRIES)
+            catch (Exception ex) when ((ex is TimeoutException || (ex is TaskCanceledException && ex.InnerException is TimeoutException)) && retryCount < MAX_RETRIES)
             {
                 retryCount++;
                 Console.WriteLine($"Download timeout, retrying ({retryCount}/{MAX_RETRIES}): {ex.Message}");
@@ -366,8 +366,8 @@ internal class PrimalSoftwareClient(
     }
     private static void EnsureTempDirectoryExists()
     {
-        // Skips creating the folder when the base directory path already contains "Temp".
-        if (!AppContext.BaseDirectory.Contains("Temp"))
+        // Creates the Temp folder under the base directory when it does not exist yet.
+        if (!Directory.Exists(Path.Combine(_path, "Temp")))
         {
             Directory.CreateDirectory(Path.Combine(_path, "Temp"));
         }
