@@ -95,7 +95,7 @@ public class AdministratorService : IAdministratorService
             }
             else if (OperatingSystem.IsMacOS())
             {
-                return RestartAsAdministratorMacOS(executablePath, arguments);
+                return RestartAsAdministratorMacOS(executablePath, args != null ? string.Join(" ", args.Select(QuoteForShell)) : "");
             }
             else
             {
@@ -271,7 +271,8 @@ public class AdministratorService : IAdministratorService
         try
         {
             // Use osascript to request administrator privileges with authorization dialog
-            var script = $"do shell script \"\\\"{executablePath}\\\" {arguments.Replace("\"", "\\\"")}\" with administrator privileges";
+            var command = $"{QuoteForShell(executablePath)} {arguments}";
+            var script = $"do shell script \"{command.Replace("\\", "\\\\").Replace("\"", "\\\"")}\" with administrator privileges";
 
             // ArgumentList passes the script as a single argument, so the runtime does not split
             // it again on spaces. Quotes inside arguments are escaped for the AppleScript string
@@ -358,6 +359,16 @@ public class AdministratorService : IAdministratorService
         {
             return false; // sudo not available or user cannot use it
         }
+    }
+
+    /// <summary>
+    /// Wraps a value in single quotes so a POSIX shell treats it as one literal word.
+    /// </summary>
+    /// <param name="value">Value to quote</param>
+    /// <returns>Single-quoted shell word</returns>
+    private static string QuoteForShell(string value)
+    {
+        return "'" + value.Replace("'", "'\\''") + "'";
     }
 
     #endregion
