@@ -306,6 +306,11 @@ public class DynamicEffectCollectionService : IDynamicEffectCollectionService
                 result.AddRange(children);
             }
 
+            // Slaves whose parent is not a master of this category
+            result.AddRange(slaves
+                .Where(c => !masters.Any(m => m.Name.Equals(c.ParentCollectionName, StringComparison.OrdinalIgnoreCase)))
+                .OrderBy(c => c.Name));
+
             // Add standalone collections at the end
             result.AddRange(standalone);
         }
