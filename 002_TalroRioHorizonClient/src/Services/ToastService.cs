@@ -306,6 +306,7 @@ namespace TalroRio.Horizon.Client.Services
                 // Create a cancellation token source for this installation
                 var cancellationSource = new CancellationTokenSource();
                 _progressCancellationSources[progressKey] = cancellationSource;
+                var installToken = cancellationSource.Token;
 
                 // Initialize progress data
                 _currentProgressData[progressKey] = new InstallationProgress
@@ -340,7 +341,7 @@ namespace TalroRio.Horizon.Client.Services
                             // The loop stops when either the message's own token or this
                             // installation's source is cancelled. Cancelling the source from
                             // Complete, Fail or a restart therefore ends the loop too.
-                            while (!cancellationToken.IsCancellationRequested && !cancellationSource.Token.IsCancellationRequested)
+                            while (!cancellationToken.IsCancellationRequested && !installToken.IsCancellationRequested)
                             {
                                 // Check if we have updated progress data
                                 if (_currentProgressData.ContainsKey(progressKey))
@@ -421,9 +422,12 @@ namespace TalroRio.Horizon.Client.Services
                         finally
                         {
                             // Clean up when done
-                            _progressReporters.Remove(progressKey);
-                            _currentProgressData.Remove(progressKey);
-                            _progressCancellationSources.Remove(progressKey);
+                            if (_progressCancellationSources.TryGetValue(progressKey, out var currentSource) && currentSource == cancellationSource)
+                            {
+                                _progressReporters.Remove(progressKey);
+                                _currentProgressData.Remove(progressKey);
+                                _progressCancellationSources.Remove(progressKey);
+                            }
                         }
                     })
                     .ShowInfo();
@@ -511,7 +515,7 @@ namespace TalroRio.Horizon.Client.Services
                     Console.WriteLine($"ToastService: Marked installation as completed for {clientName}");
 
                     // Give it a moment to show the completed state, then cleanup
-                    Task.Delay(2000).ContinueWith(_ =>
+                    Task.Delay(2000).ContinueWith(_ => Avalonia.Threading.Dispatcher.UIThread.Post(() =>
                     {
                         // Cancel the monitoring loop
                         if (_progressCancellationSources.ContainsKey(progressKey))
@@ -522,7 +526,7 @@ namespace TalroRio.Horizon.Client.Services
                         }
 
                         CleanupInstallationProgress(progressKey);
-                    });
+                    }));
                 }
                 else
                 {
@@ -543,9 +547,9 @@ namespace TalroRio.Horizon.Client.Services
         {
             try
             {
-                // A null name becomes an empty key. The name is used directly as the key here,
-                // with no prefix added.
-                var key = clientName ?? "";
+                // A null name becomes an empty name. The key gets the same "install_" prefix
+                // as the other installation methods.
+                var key = "install_" + (clientName ?? "");
 
                 // Cancel the cancellation token source
                 if (_progressCancellationSources.ContainsKey(key))
@@ -617,6 +621,7 @@ namespace TalroRio.Horizon.Client.Services
 
                 var cancellationSource = new CancellationTokenSource();
                 _uninstallCancellationSources[progressKey] = cancellationSource;
+                var uninstallToken = cancellationSource.Token;
 
                 // Start with indeterminate progress - use _bottomRightManager so it gets stacked/centered like other messages
                 _bottomRightManager.CreateProgress()
@@ -630,7 +635,7 @@ namespace TalroRio.Horizon.Client.Services
                             progress.Report("Removing files...");
                             // The bar stays open with indeterminate progress until Complete or
                             // Fail cancels this source, or the message itself is cancelled.
-                            while (!cancellationToken.IsCancellationRequested && !cancellationSource.Token.IsCancellationRequested)
+                            while (!cancellationToken.IsCancellationRequested && !uninstallToken.IsCancellationRequested)
                             {
                                 await Task.Delay(100, cancellationToken);
                             }
@@ -1055,6 +1060,7 @@ namespace TalroRio.Horizon.Client.Services
 
                 // Second: Show progress in bottom-right with animated progress bar
                 var success = false;
+                var done = new TaskCompletionSource<bool>();
 
                 // Use _bottomRightManager for progress messages so they stack/center with the main progress
                 _bottomRightManager.CreateProgress()
@@ -1093,9 +1099,15 @@ namespace TalroRio.Horizon.Client.Services
                             await Task.Delay(1000); // Let error message show for 1 second
                             success = false;
                         }
+                        finally
+                        {
+                            done.TrySetResult(success);
+                        }
                     })
                     .HideIcon()
                     .ShowInfo();
+
+                await done.Task;
 
                 Console.WriteLine($"ToastService: Uninstall progress completed for {clientName}, success: {success}");
                 return success;
