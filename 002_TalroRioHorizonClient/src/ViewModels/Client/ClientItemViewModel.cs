@@ -87,12 +87,11 @@ namespace TalroRio.Horizon.Client.ViewModels.Client
                 System.Console.WriteLine($"Opening settings for client: {vm?.Client?.ClientName}");
             });
 
-            // Forwards to the shared LoginViewModel. Execute() returns a cold observable that is
-            // not subscribed here, so the inner command only runs if that call starts it by
-            // itself.
+            // Forwards to the shared LoginViewModel. Execute() returns a cold observable, so it is
+            // subscribed here to start the inner command.
             ManualLoginCommand = ReactiveCommand.Create(() =>
             {
-                LoginViewModel.QuickLoginCommand.Execute();
+                LoginViewModel.QuickLoginCommand.Execute().Subscribe();
             });
         }
 
