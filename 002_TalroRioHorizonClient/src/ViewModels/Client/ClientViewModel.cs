@@ -102,7 +102,11 @@ namespace TalroRio.Horizon.Client.ViewModels.Client
     public bool NeedsUpdate
     {
       get => _needsUpdate;
-      set => this.RaiseAndSetIfChanged(ref _needsUpdate, value);
+      set
+      {
+        this.RaiseAndSetIfChanged(ref _needsUpdate, value);
+        RaisePropertyChanged(nameof(ShowQuickLogin));
+      }
     }
 
     private System.Collections.Generic.HashSet<string> _updatingClientPaths = new();
