@@ -267,7 +267,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Game
             QuickLoginCommand = ReactiveCommand.Create(() =>
             {
                 // Forwards to the login view model's own command.
-                LoginViewModel.QuickLoginCommand.Execute();
+                LoginViewModel.QuickLoginCommand.Execute().Subscribe();
             });
 
             LaunchGameCommand = ReactiveCommand.CreateFromTask(LaunchGameAsync);
