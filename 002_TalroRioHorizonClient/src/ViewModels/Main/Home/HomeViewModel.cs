@@ -27,10 +27,15 @@ public class HomeViewModel : ViewModelBase
     public ScheduleViewModel ScheduleViewModel { get; }
 
     /// <summary>
-    /// This is a plain auto-property with no change notification, so bindings read it only when
-    /// they first load.
+    /// Raises change notification, so bindings update whenever it changes.
     /// </summary>
-    public bool EnableBackgroundAnimation { get; set; }
+    public bool EnableBackgroundAnimation
+    {
+        get => _enableBackgroundAnimation;
+        set => this.RaiseAndSetIfChanged(ref _enableBackgroundAnimation, value);
+    }
+
+    private bool _enableBackgroundAnimation;
 
 
     private bool _isPrimalTheme;
