@@ -255,11 +255,18 @@ public class TopBarViewModel : ViewModelBase
         {
         });
 
-        // The async lambda becomes an async void Action, so the command finishes before logout
-        // completes, and exceptions from it are not seen by the command.
-        LogoutAccountCommand = ReactiveCommand.Create<PrimalAccount>(async account =>
+        // The command runs until logout completes. Errors from it are logged here rather than
+        // reaching the UI thread.
+        LogoutAccountCommand = ReactiveCommand.CreateFromTask<PrimalAccount>(async account =>
         {
-            await LogoutAccount(account);
+            try
+            {
+                await LogoutAccount(account);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"TopBarViewModel: Error logging out account: {ex.Message}");
+            }
         });
 
         // Subscribe first, then apply the current theme, so the view starts with the right height.
@@ -274,7 +281,17 @@ public class TopBarViewModel : ViewModelBase
 
         // The handler is kept in a local so the same delegate instance can be unsubscribed when
         // the view model is disposed.
-        Action<bool> magicLinkHandler = async (_) => await LoadSavedAccountsAsync();
+        Action<bool> magicLinkHandler = async (_) =>
+        {
+            try
+            {
+                await LoadSavedAccountsAsync();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"TopBarViewModel: Error reloading accounts: {ex.Message}");
+            }
+        };
         magicLinkService.OnMagicLinkProcessed += magicLinkHandler;
 
         var subscription = _progressService.ProgressUpdates.Subscribe(progress =>
