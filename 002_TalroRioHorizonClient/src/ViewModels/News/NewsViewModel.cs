@@ -1,6 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using TalroRio.Horizon.Domain.Interfaces;
@@ -52,8 +54,8 @@ namespace TalroRio.Horizon.Client.ViewModels.News
                 IsLoading = true;
             }
 
-            // Runs off the calling thread; NewsItems and IsLoading are then set from a pool
-            // thread.
+            // Runs off the calling thread; NewsItems and IsLoading are then set on the main
+            // thread scheduler.
             _ = Task.Run(async () =>
             {
                 try
@@ -73,7 +75,7 @@ namespace TalroRio.Horizon.Client.ViewModels.News
                 {
                     // Cleared outside the lock; a call arriving between the load finishing and
                     // this line is still rejected as busy.
-                    IsLoading = false;
+                    RxApp.MainThreadScheduler.Schedule(() => IsLoading = false);
                 }
             });
         }
@@ -92,7 +94,7 @@ namespace TalroRio.Horizon.Client.ViewModels.News
             var newsResults = await _newsService.GetLatestNewsAsync();
             // Replaces the whole collection rather than its contents, so bindings follow the
             // NewsItems property change.
-            NewsItems = new ObservableCollection<PrimalNews>(newsResults);
+            await Observable.Start(() => NewsItems = new ObservableCollection<PrimalNews>(newsResults), RxApp.MainThreadScheduler);
         }
 
         private void OpenNewsPost(PrimalNews newsItem)
