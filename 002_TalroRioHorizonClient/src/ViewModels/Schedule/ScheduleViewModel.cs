@@ -137,7 +137,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Schedule
 
             // Initialize countdown timer (updates every second)
             _countdownTimer = new Timer(1000);
-            ElapsedEventHandler timerHandler = (s, e) => UpdateCountdown();
+            ElapsedEventHandler timerHandler = (s, e) => Dispatcher.UIThread.Post(UpdateCountdown);
             _countdownTimer.Elapsed += timerHandler;
             _countdownTimer.Start();
 
