@@ -152,6 +152,9 @@ public class EffectsSettingsViewModel : ViewModelBase
         {
             var collections = await _effectsManagerService.GetEffectCollectionsAsync(clientPath);
 
+            // A different client was selected while this load ran, so its results are discarded.
+            if (_currentClientPath != clientPath) return;
+
             // Store all collections for filtering
             _allCollections = collections.ToArray();
 
@@ -177,6 +180,7 @@ public class EffectsSettingsViewModel : ViewModelBase
         finally
         {
             IsLoading = false;
+            if (_currentClientPath != clientPath) Refresh();
         }
     }
 
