@@ -351,10 +351,11 @@ namespace TalroRio.Horizon.Client.ViewModels.Settings
                     // refresh affected settings view models
                     if (result.ImportEffects)
                         EffectsSettings.Refresh(targetPath, false);
-                    // DisplayAudioSettings is not refreshed here, so its view keeps the old values
-                    // until the next Refresh.
                     if (result.ImportShadows && !isBetaClient)
                         ShadowsSettings.Refresh(targetPath);
+                    // DisplayAudioSettings is refreshed only when its section is shown (non-beta).
+                    if (result.ImportDisplayAudio && !isBetaClient)
+                        DisplayAudioSettings.Refresh(targetPath);
 
                     _toastService.ShowToast(
                         "Import Successful",
