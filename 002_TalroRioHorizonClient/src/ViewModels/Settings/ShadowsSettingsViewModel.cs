@@ -20,6 +20,8 @@ namespace TalroRio.Horizon.Client.ViewModels.Settings
     {
         private readonly IShadowManagerService _shadowManagerService;
         private bool _isLoading = false;
+        private bool _hasPendingRefresh = false;
+        private string? _pendingClientPath;
         /// <summary>
         /// Gets the title of the settings view.
         /// </summary>
@@ -97,9 +99,14 @@ namespace TalroRio.Horizon.Client.ViewModels.Settings
         /// </summary>
         public async void Refresh(string? clientPath = null)
         {
-            // A call made while a load is in progress is dropped, not queued. A quick switch to
-            // another client can leave the list showing the first path.
-            if (_isLoading) return;
+            // A call made while a load is in progress is queued, and the latest queued path is
+            // loaded once the current load ends.
+            if (_isLoading)
+            {
+                _pendingClientPath = clientPath;
+                _hasPendingRefresh = true;
+                return;
+            }
             _isLoading = true;
             try
             {
@@ -130,6 +137,11 @@ namespace TalroRio.Horizon.Client.ViewModels.Settings
             finally
             {
                 _isLoading = false;
+                if (_hasPendingRefresh)
+                {
+                    _hasPendingRefresh = false;
+                    Refresh(_pendingClientPath);
+                }
             }
         }
 
