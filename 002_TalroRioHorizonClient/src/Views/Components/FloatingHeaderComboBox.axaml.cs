@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
@@ -146,8 +147,18 @@ public partial class FloatingHeaderComboBox : UserControl
 		// Update IsEmpty when ItemsSource changes
 		if (e.Property == ItemsSourceProperty)
 		{
+			if (e.OldValue is INotifyCollectionChanged oldCollection)
+				oldCollection.CollectionChanged -= OnItemsSourceCollectionChanged;
+			if (e.NewValue is INotifyCollectionChanged newCollection)
+				newCollection.CollectionChanged += OnItemsSourceCollectionChanged;
 			UpdateIsEmpty();
 		}
+	}
+
+	private void OnItemsSourceCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
+	{
+		// The source may be filled from a background thread, so IsEmpty is set on the UI thread.
+		Avalonia.Threading.Dispatcher.UIThread.Post(UpdateIsEmpty);
 	}
 
 	/// <summary>
@@ -165,9 +176,8 @@ public partial class FloatingHeaderComboBox : UserControl
 
 		// Only the first element is probed, so a lazy sequence is not walked in full. The
 		// enumerator is disposed when it implements IDisposable, since a non-generic IEnumerator
-		// need not. An ItemsSource that is filled after being set in place (for example an
-		// ObservableCollection) does not refresh IsEmpty, because only replacing the property
-		// triggers this method.
+		// need not. An ItemsSource that raises collection change notifications (for example an
+		// ObservableCollection) also refreshes IsEmpty when it is filled in place.
 		var enumerator = source.GetEnumerator();
 		try
 		{
@@ -203,7 +213,10 @@ public partial class FloatingHeaderComboBox : UserControl
 			_innerComboBox.SelectionChanged += OnComboBoxSelectionChanged;
 			
 			// Sync initial state
-			SelectedIndex = _innerComboBox.SelectedIndex;
+			if (SelectedIndex >= 0)
+				_innerComboBox.SelectedIndex = SelectedIndex;
+			else
+				SelectedIndex = _innerComboBox.SelectedIndex;
 		}
 
 		// Cache optional buttons and wire up click handlers
