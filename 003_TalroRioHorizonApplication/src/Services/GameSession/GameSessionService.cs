@@ -343,9 +343,12 @@ public class GameSessionService : IGameSessionService, IDisposable
         // Build lookup from normalized client path -> client info (for matching process paths)
         var clientsByFolder = clientsList
             .Where(c => !string.IsNullOrEmpty(c.ClientPath))
-            .ToDictionary(
+            .GroupBy(
                 c => Path.GetFullPath(c.ClientPath!).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar),
-                c => c,
+                StringComparer.OrdinalIgnoreCase)
+            .ToDictionary(
+                g => g.Key,
+                g => g.First(),
                 StringComparer.OrdinalIgnoreCase
             );
 
