@@ -425,6 +425,12 @@ public class EffectsManagerService(
 
         var resolvedPath = clientPath ?? _stateService.SelectedClient?.ClientPath;
 
+        // Cached collections belong to one client; drop them when a different client is targeted.
+        if (_cachedCollections != null && _cachedClientPath != resolvedPath)
+        {
+            ClearCache();
+        }
+
         // Reinitialize to ensure correct path and ensure the WDB backup exists for this client.
         if (!string.IsNullOrEmpty(resolvedPath))
         {
@@ -703,6 +709,12 @@ public class EffectsManagerService(
     {
         try
         {
+            var resolvedPath = clientPath ?? _stateService.SelectedClient?.ClientPath;
+            if (_cachedCollections != null && _cachedClientPath != resolvedPath)
+            {
+                ClearCache();
+            }
+
             var collectionNames = GetAllCollectionNames();
             var successCount = 0;
 
@@ -738,6 +750,12 @@ public class EffectsManagerService(
     {
         try
         {
+            var resolvedPath = clientPath ?? _stateService.SelectedClient?.ClientPath;
+            if (_cachedCollections != null && _cachedClientPath != resolvedPath)
+            {
+                ClearCache();
+            }
+
             var collectionNames = GetAllCollectionNames();
             var successCount = 0;
 
