@@ -424,9 +424,19 @@ namespace TalroRio.Horizon.Application.Services.SettingsServices.EffectServices
             // Use async file copy for better performance
             using var sourceStream = new System.IO.FileStream(iniFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read, 4096, true);
             // FileShare.None keeps others from reading a half-written backup during the copy. A
-            // cancelled copy leaves a partial file at this path.
+            // cancelled or failed copy removes the partial file at this path.
             using var destStream = new System.IO.FileStream(backupPath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None, 4096, true);
-            await sourceStream.CopyToAsync(destStream, cancellationToken).ConfigureAwait(false);
+            try
+            {
+                await sourceStream.CopyToAsync(destStream, cancellationToken).ConfigureAwait(false);
+                await destStream.FlushAsync(cancellationToken).ConfigureAwait(false);
+            }
+            catch
+            {
+                destStream.Dispose();
+                System.IO.File.Delete(backupPath);
+                throw;
+            }
 
             return backupPath;
         }
