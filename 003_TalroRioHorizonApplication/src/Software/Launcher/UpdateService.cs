@@ -325,13 +325,15 @@ if not exist ""{metadataPath}"" (
 )
 
 echo Restoring files from backup...
+setlocal EnableDelayedExpansion
 for /f ""tokens=*"" %%f in ('powershell -NoProfile -Command ""(Get-Content '{metadataPath}' | ConvertFrom-Json).BackedUpFiles""') do (
     set ""file=%%f""
-    set ""file=!file:~1,-1!""
+    set ""file=!file:/=\!""
     if exist ""{backupPath}\!file!"" (
         xcopy /Y ""{backupPath}\!file!"" ""{targetPath}\!file!*""
     )
 )
+endlocal
 echo Rollback completed.
 
 :RESTART
