@@ -19,7 +19,7 @@ namespace TalroRio.Core
 
             var response = client.Execute(request);
 
-            if(response.ResponseStatus == ResponseStatus.Error)
+            if(response.ResponseStatus != ResponseStatus.Completed)
             {
                 Settings.MainWindow.UpdateLabels(Settings.MainWindow.statuslbl, "Unable to connect to login server. Ensure you are connected to the internet.");
                 doc = null;
@@ -27,7 +27,16 @@ namespace TalroRio.Core
             }
 
             doc = new XmlDocument();
-            doc.LoadXml(response.Content);
+            try
+            {
+                doc.LoadXml(response.Content);
+            }
+            catch (XmlException)
+            {
+                Settings.MainWindow.UpdateLabels(Settings.MainWindow.statuslbl, "Unable to connect to login server. Ensure you are connected to the internet.");
+                doc = null;
+                return false;
+            }
 
             return true;
         }
@@ -76,6 +85,8 @@ namespace TalroRio.Core
                     {
                         Settings.MainWindow.UpdateLabels(Settings.MainWindow.statuslbl,
                             "ERROR: Unable to validate username and password. Ensure you are connected to the internet.");
+                        json = new JSON {{"error", "[ERR_ERR_ERR_ERR_ERR]"}};
+                        return false;
                     }
                     break;
             }
