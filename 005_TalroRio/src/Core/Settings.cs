@@ -143,13 +143,13 @@ namespace TalroRio.Core
 
         public static bool GetOptions()
         {
-            if (!File.Exists(Address + "./VersionP.xml"))
+            if (!File.Exists(Environment.CurrentDirectory + "/VersionP.xml"))
             {
                 return false;
             }
 
             var xmlDoc = new XmlDocument();
-            xmlDoc.Load(Address + "./VersionP.xml");
+            xmlDoc.Load(Environment.CurrentDirectory + "/VersionP.xml");
 
             PublicClientAddress = xmlDoc.DocumentElement?.SelectSingleNode("PublicServerIP")?.InnerText;
             AutoUpdateLauncher = true;
