@@ -179,7 +179,19 @@ namespace TalroRio
         {
             try
             {
-                if (e.Error != null) return;
+                WebClient.DownloadFileCompleted -= DownloadClientOnComplete;
+                WebClient.DownloadProgressChanged -= DownloadClientOnProgress;
+
+                if (e.Error != null)
+                {
+                    Clock.Reset();
+                    Downloading = false;
+                    ExceptionManager.LogException(e.Error);
+                    UpdateLabels(statuslbl, "ERROR: " + e.Error.Message);
+                    SetButtons();
+                    SetButtons(ButtonType.Download);
+                    return;
+                }
 
                 Clock.Reset();
                 WebClient.Dispose();
@@ -249,7 +261,7 @@ namespace TalroRio
 
 			UpdateLabels(statuslbl, "Applying Client Update...Done!");
 
-			if (Settings.ClientVersion < Settings.NextClientVersion)
+			if (Settings.ClientVersion < Settings.LatestClientVersion)
 			{
 				Worker.EnqueueTask(DownloadUpdate, true);
 				return;
@@ -265,7 +277,18 @@ namespace TalroRio
 		{
             try
             {
-                if (e.Error != null) return;
+                WebClient.DownloadFileCompleted -= DownloadUpdateOnComplete;
+                WebClient.DownloadProgressChanged -= DownloadUpdateOnProgress;
+
+                if (e.Error != null)
+                {
+                    Clock.Reset();
+                    ExceptionManager.LogException(e.Error);
+                    UpdateLabels(statuslbl, "ERROR: " + e.Error.Message);
+                    SetButtons();
+                    SetButtons(ButtonType.Update);
+                    return;
+                }
 
                 Clock.Reset();
                 WebClient.Dispose();
@@ -355,7 +378,13 @@ namespace TalroRio
         {
             try
             {
-                if (e.Error != null) return;
+                if (e.Error != null)
+                {
+                    Clock.Reset();
+                    ExceptionManager.LogException(e.Error);
+                    UpdateLabels(statuslbl, "ERROR: " + e.Error.Message);
+                    return;
+                }
 
                 Clock.Reset();
                 WebClient.Dispose();
