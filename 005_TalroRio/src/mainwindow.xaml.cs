@@ -138,7 +138,16 @@ namespace TalroRio
         {
             try
             {
-                if (e.Error != null) return;
+                if (e.Error != null)
+                {
+                    ExceptionManager.LogException(e.Error);
+                    Clock.Reset();
+                    Downloading = false;
+                    SetButtons();
+                    SetButtons(ButtonType.Download);
+                    UpdateLabels(statuslbl, "ERROR: " + e.Error.Message);
+                    return;
+                }
                 Clock.Reset();
                 WebClient.Dispose();
                 Worker.EnqueueTask(InstallClient, true);
@@ -207,7 +216,7 @@ namespace TalroRio
                 }
                 Settings.ClientVersion = Settings.NextClientVersion;
                 UpdateLabels(statuslbl, "Applying Client Update...Done!");
-                if (Settings.ClientVersion < Settings.NextClientVersion)
+                if (Settings.ClientVersion < Settings.LatestClientVersion)
                     Worker.EnqueueTask(DownloadUpdate, true);
                 else
                 {
@@ -222,7 +231,15 @@ namespace TalroRio
         {
             try
             {
-                if (e.Error != null) return;
+                if (e.Error != null)
+                {
+                    ExceptionManager.LogException(e.Error);
+                    Clock.Reset();
+                    SetButtons();
+                    SetButtons(ButtonType.Update);
+                    UpdateLabels(statuslbl, "ERROR: " + e.Error.Message);
+                    return;
+                }
                 Clock.Reset();
                 WebClient.Dispose();
                 Worker.EnqueueTask(InstallUpdate, true);
@@ -297,7 +314,12 @@ namespace TalroRio
             try
             {
                 if (e.Error != null)
+                {
+                    ExceptionManager.LogException(e.Error);
+                    Clock.Reset();
+                    UpdateLabels(statuslbl, "ERROR: " + e.Error.Message);
                     return;
+                }
                 Clock.Reset();
                 WebClient.Dispose();
                 Worker.Tasks.Clear();
