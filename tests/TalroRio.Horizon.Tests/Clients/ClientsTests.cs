@@ -104,8 +104,12 @@ public class ClientsTests(StandIn standIn)
         Assert.False(await software.ImportExistingClientAsync(folder, "Again", "modern"));
         Assert.False(await software.ImportExistingClientAsync(Path.Combine(folder, "missing"), "Missing", "modern"));
         await clients.ReloadClientsAsync();
+        var raised = new List<string?>();
+        clients.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
         await clients.ClientCheckUpdatesCommand.Execute().ToTask();
         Assert.Equal(("[I] Old", 1000, true), (clients.SelectedClient!.ClientName, clients.SelectedClient.CurrentVersion, clients.NeedsUpdate));
+        // Quick login hides once the check finds the client outdated.
+        Assert.Contains(nameof(clients.ShowQuickLogin), raised.SkipWhile(name => name != nameof(clients.NeedsUpdate)));
 
         await clients.UpdateClientCommand.Execute().ToTask();
         // The patch number replaces the first line only.

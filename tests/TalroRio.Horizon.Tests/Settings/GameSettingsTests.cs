@@ -142,6 +142,8 @@ public class GameSettingsTests(StandIn standIn)
         await import;
 
         Assert.Equal(File.ReadAllText(Ini(from, "GameSetUp.ini")), File.ReadAllText(Ini(client, "GameSetUp.ini")));
+        // The display page shows the imported values, so a later change there does not write the old ones back.
+        Assert.Equal(30, target.DisplayAudioSettings.FpsCap);
         Assert.Contains("volume=50", File.ReadAllText(Ini(client, "flashlogin.ini")));
         Assert.DoesNotContain("swordlight", Sections(client));
         Assert.Equal(File.ReadAllBytes(Path.Combine(from, "data/pic/shadow/simpleShadow.dds")),
