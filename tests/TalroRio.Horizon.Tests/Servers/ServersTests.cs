@@ -1,3 +1,4 @@
+using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
@@ -11,6 +12,7 @@ using TalroRio.Horizon.Client.ViewModels.News;
 using TalroRio.Horizon.Client.ViewModels.Route;
 using TalroRio.Horizon.Client.ViewModels.Schedule;
 using TalroRio.Horizon.Client.ViewModels.Server;
+using TalroRio.Horizon.Client.Views.Components;
 using TalroRio.Horizon.Domain.Enums;
 using TalroRio.Horizon.Domain.Interfaces;
 using TalroRio.Horizon.Domain.ServerModels;
@@ -38,7 +40,12 @@ public class ServersTests(StandIn standIn)
         var routes = services.GetRequiredService<RouteViewModel>();
         var state = services.GetRequiredService<IStateService>();
 
-        await services.GetRequiredService<IPrimalServerSelectorService>().GetServerCollection();
+        // The server box as the main window shows it, while the list is filled off the UI thread as a retry does.
+        var box = new FloatingHeaderComboBox { ItemsSource = servers.Servers };
+        new Window { Content = box }.Show();
+        await Task.Run(services.GetRequiredService<IPrimalServerSelectorService>().GetServerCollection);
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(box.IsEmpty);
 
         // The status monitor started by the load pings both: the stand-in listens on the first one's port.
         await Until(() => servers.Servers.All(s => s.LastStatusCheck != DateTime.MinValue));
