@@ -253,8 +253,6 @@ internal class PrimalSoftwareClient(
         long totalBytesRead = existingFileSize;
         int chunkCounter = 0;
 
-        var _ = totalFileSizeForResume;
-
         while (true)
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -290,13 +288,13 @@ internal class PrimalSoftwareClient(
                 // The fraction counts only this session's bytes against this response's length,
                 // because the content length covers the rest of the file and not the whole file.
                 long bytesDownloadedThisSession = totalBytesRead - existingFileSize;
-                long denom = httpContentLength > 0 ? httpContentLength : 0;
-                float withinC = denom > 0 ? (float)bytesDownloadedThisSession / denom : 0f;
-                withinC = Math.Min(1f, withinC);
+                long responseLength = httpContentLength > 0 ? httpContentLength : 0;
+                float downloadFraction = responseLength > 0 ? (float)bytesDownloadedThisSession / responseLength : 0f;
+                downloadFraction = Math.Min(1f, downloadFraction);
                 // The download is shown as the 10–50% band of overall progress, e.g. half the
                 // bytes gives 10 + 0.5 × 40 = 30. It is capped below 50 because 50 is reported on
                 // completion.
-                float overall = 10f + withinC * 40f;
+                float overall = 10f + downloadFraction * 40f;
                 overall = Math.Min(overall, 49.9f);
                 _progressService.ReportProgress(new Domain.ClientModels.ProgressInfo(
                     "Downloading client archive",

@@ -48,8 +48,8 @@ public class DatFileService : IDatFileService
 
             // Decryption runs on the thread pool so the awaiting caller is not blocked by file I/O
             // and decoding.
-            var encryptedData = await Task.Run(() => DatCrypto.DecryptFile(datPath, 17185));
-            var itemTypes = ParseItemTypes(encryptedData);
+            var decryptedData = await Task.Run(() => DatCrypto.DecryptFile(datPath, 17185));
+            var itemTypes = ParseItemTypes(decryptedData);
 
             _itemTypeCache ??= new Dictionary<string, List<ItemTypeInfo>>();
             // The cache stores a copy, so the list returned by this first call and the list
@@ -90,8 +90,8 @@ public class DatFileService : IDatFileService
 
             _logger.LogInfo("DAT", "Reading MagicType.dat from: " + datPath);
 
-            var encryptedData = await Task.Run(() => DatCrypto.DecryptFile(datPath, 17185));
-            var magicTypes = ParseMagicTypes(encryptedData);
+            var decryptedData = await Task.Run(() => DatCrypto.DecryptFile(datPath, 17185));
+            var magicTypes = ParseMagicTypes(decryptedData);
 
             _magicTypeCache ??= new Dictionary<string, List<MagicTypeInfo>>();
             // The cache stores a copy, separate from the list returned on this first call.

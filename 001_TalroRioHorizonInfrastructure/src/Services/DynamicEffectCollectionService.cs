@@ -85,10 +85,10 @@ public class DynamicEffectCollectionService : IDynamicEffectCollectionService
             mergedDict = mergedDict
                 .Where(kvp => kvp.Value.Category != EffectCategory.MiscSpells)
                 .ToDictionary(kvp => kvp.Key, kvp => kvp.Value, StringComparer.OrdinalIgnoreCase);
-            var afterMiscDrop = beforeMiscDropCount - mergedDict.Count;
-            if (afterMiscDrop > 0)
+            var droppedMiscCount = beforeMiscDropCount - mergedDict.Count;
+            if (droppedMiscCount > 0)
             {
-                _logger.LogDebug("DYN-EFF", $"Dropped {afterMiscDrop} MiscSpells collection(s) after merge — only class-affiliated spells are exposed");
+                _logger.LogDebug("DYN-EFF", $"Dropped {droppedMiscCount} MiscSpells collection(s) after merge — only class-affiliated spells are exposed");
             }
 
             // Step 6: Detect subset relationships (master/slave/independent classification)
@@ -1107,9 +1107,9 @@ public class DynamicEffectCollectionService : IDynamicEffectCollectionService
             if (weapons.TryGetValue(slaveName, out var slaveSet) &&
                 weapons.TryGetValue(masterName, out var masterSet))
             {
-                var removed = slaveSet.Count;
+                var countBefore = slaveSet.Count;
                 slaveSet.ExceptWith(masterSet);
-                var dropped = removed - slaveSet.Count;
+                var dropped = countBefore - slaveSet.Count;
                 if (dropped > 0)
                 {
                     _logger.LogDebug("DYN-EFF", $"ParseWeaponSection: transferred {dropped} shared effect(s) from '{slaveName}' → '{masterName}' " +
