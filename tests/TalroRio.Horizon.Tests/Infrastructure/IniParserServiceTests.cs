@@ -20,7 +20,7 @@ public class IniParserServiceTests
         Assert.Equal("Width", doc.Sections["Resolution"].Keys.Keys.First());
         Assert.Equal(("1024", "a = b"), (doc.GetValue("Resolution", "Width"), doc.GetValue("Resolution", "Note")));
 
-        doc.GetOrGetCreateSection("Resolution").SetValue("Width", "1280");
+        doc.GetOrCreateSection("Resolution").SetValue("Width", "1280");
         doc.RemoveSection("bgMusic");
         parser.WriteToFile(doc, path, backup: true);
 

@@ -216,7 +216,7 @@ public class GameSetupService : IGameSetupService
             {
                 // The section is created when absent, so writes always succeed against a new or
                 // partial file.
-                var sec = data.GetOrGetCreateSection(section);
+                var sec = data.GetOrCreateSection(section);
                 sec.SetValue(key, value.ToString());
                 _logger.LogInfo("GAME-SETUP", $"Set [{section}]/{key} to {value}");
             }

@@ -109,7 +109,7 @@ public class LoginMusicService : ILoginMusicService
                 data = parser.CreateDocument();
             }
 
-            var section = data.GetOrGetCreateSection(BgMusicSection);
+            var section = data.GetOrCreateSection(BgMusicSection);
             section.SetValue(VolumeKey, volume.ToString());
             parser.WriteToFile(data, iniPath, true);
 

@@ -26,7 +26,7 @@ public interface IIniDocument
     /// <summary>
     /// Gets a section or creates it if it doesn't exist.
     /// </summary>
-    IIniSection GetOrGetCreateSection(string name);
+    IIniSection GetOrCreateSection(string name);
 
     /// <summary>
     /// Removes a section by name. Returns true if section was found and removed.

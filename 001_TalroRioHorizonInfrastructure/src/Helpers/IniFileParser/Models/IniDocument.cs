@@ -70,7 +70,7 @@ namespace TalroRio.Horizon.Infrastructure.Helpers.IniFileParser.Models
 		/// </summary>
 		/// <param name="sectionName">The name of the section to get or create.</param>
 		/// <returns>The section instance, creating it if it does not exist.</returns>
-		public IIniSection GetOrGetCreateSection(string sectionName)
+		public IIniSection GetOrCreateSection(string sectionName)
 		{
 			SectionData section = _sections.GetOrAdd(sectionName);
 			return new IniSectionAdapter(section);

@@ -560,7 +560,7 @@ namespace TalroRio.Horizon.Application.Services.SettingsServices.EffectServices
 
             // A section removed above is recreated, and the position this gives it depends on the
             // parser.
-            var targetSection = targetDocument.GetOrGetCreateSection(sectionName);
+            var targetSection = targetDocument.GetOrCreateSection(sectionName);
             foreach (var kvp in backupSection.Keys)
             {
                 targetSection.SetValue(kvp.Key, kvp.Value);
@@ -615,7 +615,7 @@ namespace TalroRio.Horizon.Application.Services.SettingsServices.EffectServices
                     targetDocument.RemoveSection(sectionName);
                 }
 
-                var targetSection = targetDocument.GetOrGetCreateSection(sectionName);
+                var targetSection = targetDocument.GetOrCreateSection(sectionName);
                 foreach (var kvp in backupSection.Keys)
                 {
                     targetSection.SetValue(kvp.Key, kvp.Value);
