@@ -407,9 +407,7 @@ public class GameClientService : IPrimalClientService
 
         if (config != null)
         {
-            // Servers is cast to Dictionary<string, object>; another runtime type makes the cast
-            // throw.
-            if (config.ServerCount != newConfig.ServerCount || !AreServersEqual((Dictionary<string, object>)config.Servers, (Dictionary<string, object>)newConfig.Servers))
+            if (config.ServerCount != newConfig.ServerCount || !AreServersEqual(config.Servers, newConfig.Servers))
             {
                 // The file is rewritten only when the count or a server entry differs, so
                 // unchanged settings cause no write.

@@ -265,9 +265,8 @@ class ServerEventsService : IServerEventsService
         int month = referenceDateUtc.Month;
 
         // Parse the pattern (e.g., "First Sunday", "Last Friday")
-        var patternEnum = pattern;
-        var dayOfWeek = GetDayOfWeekFromPattern(patternEnum);
-        var occurrence = GetOccurrenceFromPattern(patternEnum);
+        var dayOfWeek = GetDayOfWeekFromPattern(pattern);
+        var occurrence = GetOccurrenceFromPattern(pattern);
 
         DateOnly eventDate;
         if (occurrence == -1) // Last occurrence

@@ -134,7 +134,7 @@ public class GameSetupService : IGameSetupService
                 var raw = sec.GetValue(key);
                 if (int.TryParse(raw, out var val))
                 {
-                    _logger.LogDebug("GAME-SETUP", (string)$"Current [{section}]/{key}: {val}");
+                    _logger.LogDebug("GAME-SETUP", $"Current [{section}]/{key}: {val}");
                     return val;
                 }
             }

@@ -58,7 +58,7 @@ public class LoginMusicService : ILoginMusicService
             var valueStr = section.GetValue(VolumeKey);
             if (int.TryParse(valueStr, out var volume))
             {
-                _logger.LogDebug("LOGIN-MUSIC", (string)$"Current volume: {volume}");
+                _logger.LogDebug("LOGIN-MUSIC", $"Current volume: {volume}");
                 // Stored values outside 0-100 are clamped, so 150 reads as 100 and -5 as 0; -1 is
                 // returned only for missing or unreadable values.
                 return Math.Clamp(volume, 0, 100);
@@ -113,7 +113,7 @@ public class LoginMusicService : ILoginMusicService
             section.SetValue(VolumeKey, volume.ToString());
             parser.WriteToFile(data, iniPath, true);
 
-            _logger.LogInfo("LOGIN-MUSIC", (string)$"Set volume to {volume}");
+            _logger.LogInfo("LOGIN-MUSIC", $"Set volume to {volume}");
             return true;
         }
         catch (Exception ex)

@@ -130,7 +130,7 @@ public class TutorialService : ITutorialService
         if (_currentStepIndex < Steps.Count - 1)
         {
             _currentStepIndex++;
-            _logger.LogDebug("TUT", (string?)$"Advanced to step {_currentStepIndex + 1}: {CurrentStep?.Title}");
+            _logger.LogDebug("TUT", $"Advanced to step {_currentStepIndex + 1}: {CurrentStep?.Title}");
             RaiseStepChanged();
         }
         else
@@ -151,7 +151,7 @@ public class TutorialService : ITutorialService
         if (_currentStepIndex > 0)
         {
             _currentStepIndex--;
-            _logger.LogDebug("TUT", (string?)$"Went back to step {_currentStepIndex + 1}: {CurrentStep?.Title}");
+            _logger.LogDebug("TUT", $"Went back to step {_currentStepIndex + 1}: {CurrentStep?.Title}");
             RaiseStepChanged();
         }
     }
@@ -189,7 +189,7 @@ public class TutorialService : ITutorialService
             // Only an explicit true hides the tour; a missing property, a null document or false
             // all show it again.
             var shouldShow = settings?.TutorialCompleted != true;
-            _logger.LogDebug("TUT", (string?)$"Tutorial settings loaded - completed: {settings?.TutorialCompleted}, should show: {shouldShow}");
+            _logger.LogDebug("TUT", $"Tutorial settings loaded - completed: {settings?.TutorialCompleted}, should show: {shouldShow}");
             return shouldShow;
         }
         catch (Exception ex)

@@ -130,8 +130,7 @@ namespace TalroRio.Horizon.Application.Software.Launcher
         {
             try
             {
-                var updateInfo = await _updateService.CheckForUpdatesAsync(ct);
-                return updateInfo;
+                return await _updateService.CheckForUpdatesAsync(ct);
             }
             catch (Exception ex)
             {
