@@ -55,7 +55,7 @@ public class ServerStatusService : IServerStatusService, IDisposable
         }
 
         _isRunning = true;
-        _logger.LogInfo("SRV-STATUS", "Starting server status monitoring (60s interval)");
+        _logger.LogInfo("SRV-STATUS", $"Starting server status monitoring ({MonitorIntervalMs / 1000}s interval)");
 
         // Run immediately on start
         _ = Task.Run(PingAllActiveServersAsync);

@@ -79,7 +79,7 @@ namespace TalroRio.Horizon.Application.Software.Launcher
             var overrideVersion = UpdateTestMode.GetVersionOverride();
             if (!string.IsNullOrWhiteSpace(overrideVersion))
             {
-                _logger.LogWarning("UPD", $"Using version override: {overrideVersion} (set via {"TALRORIO_VERSION_OVERRIDE"})");
+                _logger.LogWarning("UPD", $"Using version override: {overrideVersion} (set via {UpdateTestMode.VersionOverrideEnvVar})");
                 return overrideVersion;
             }
 
