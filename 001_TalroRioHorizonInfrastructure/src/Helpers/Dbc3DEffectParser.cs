@@ -81,8 +81,8 @@ public sealed class Dbc3DEffectParser : DbcReader, IDbc3DEffectParser
         foreach (var record in records)
             totalLength += record.RawBytes.Length;
 
-        var stream = new byte[totalLength];
-        var span = stream.AsSpan();
+        var buffer = new byte[totalLength];
+        var span = buffer.AsSpan();
 
         MagicBytes.AsSpan().CopyTo(span);
         // The count written is records.Count, which may differ from the count in a file that was
@@ -96,7 +96,7 @@ public sealed class Dbc3DEffectParser : DbcReader, IDbc3DEffectParser
             offset += record.RawBytes.Length;
         }
 
-        return stream;
+        return buffer;
     }
 
     private static Dbc3DEffectRecord? ReadRecord(byte[] data, ref int offset)

@@ -11,9 +11,9 @@ public class CategoryService : IPrimalCategoryService
 {
     private IPrimalServerClient _client;
 
-    public CategoryService(IPrimalServerClient _client)
+    public CategoryService(IPrimalServerClient client)
     {
-        this._client = _client;
+        _client = client;
     }
 
     public async Task<List<PrimalCategory>?> GetAllCategoriesAsync() => await _client.GetCategoriesAsync();

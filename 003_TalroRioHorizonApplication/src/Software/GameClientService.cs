@@ -105,8 +105,8 @@ public class GameClientService : IPrimalClientService
             _logger.LogInfo("GameClient", $"Validating pre-launch for {client.ClientName} (current version: {client.CurrentVersion})");
 
             // With no server selected, patch number 0 is passed to the update check.
-            int id = _stateService.SelectedServer?.PatchNumber ?? 0;
-            int latestPatch = await _softwareService.CheckIfUpdateAvailableAsync(client, id);
+            int serverPatchNumber = _stateService.SelectedServer?.PatchNumber ?? 0;
+            int latestPatch = await _softwareService.CheckIfUpdateAvailableAsync(client, serverPatchNumber);
 
             // A latest patch of 0 or less counts as no update.
             if (latestPatch > 0 && latestPatch > client.CurrentVersion)

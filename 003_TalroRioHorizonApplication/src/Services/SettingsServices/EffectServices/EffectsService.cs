@@ -737,8 +737,8 @@ namespace TalroRio.Horizon.Application.Services.SettingsServices.EffectServices
             // Matching ignores case, and a name given twice removes nothing extra. Every DBC
             // record with a matching name is dropped, including duplicates, so removedCount can
             // exceed the number of names.
-            var remove = new HashSet<string>(sectionNames, StringComparer.OrdinalIgnoreCase);
-            if (remove.Count == 0)
+            var namesToRemove = new HashSet<string>(sectionNames, StringComparer.OrdinalIgnoreCase);
+            if (namesToRemove.Count == 0)
                 return 0;
 
             try
@@ -750,7 +750,7 @@ namespace TalroRio.Horizon.Application.Services.SettingsServices.EffectServices
 
                 foreach (var record in records)
                 {
-                    if (remove.Contains(record.Name))
+                    if (namesToRemove.Contains(record.Name))
                     {
                         removedCount++;
                         continue;

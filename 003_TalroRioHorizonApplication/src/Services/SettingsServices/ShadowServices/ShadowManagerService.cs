@@ -62,13 +62,13 @@ public class ShadowManagerService : IShadowManagerService
                 var shadowName = Path.GetFileNameWithoutExtension(zipPath);
                 
                 // Get the cached extracted path
-                if (!_extractedShadowsCache.TryGetValue(shadowName, out var previewBlpPath))
+                if (!_extractedShadowsCache.TryGetValue(shadowName, out var previewPath))
                 {
                     // If not cached (shouldn't happen), extract it now
                     try
                     {
-                        previewBlpPath = _shadowFileService.ExtractShadowToTemp(zipPath);
-                        _extractedShadowsCache[shadowName] = previewBlpPath;
+                        previewPath = _shadowFileService.ExtractShadowToTemp(zipPath);
+                        _extractedShadowsCache[shadowName] = previewPath;
                     }
                     catch
                     {
@@ -79,7 +79,7 @@ public class ShadowManagerService : IShadowManagerService
                 
                 var isActive = _shadowFileService.IsActiveShadow(clientPath, zipPath);
                 // Use an absolute file URI for the preview
-                var previewUri = new Uri(previewBlpPath, UriKind.Absolute).AbsoluteUri;
+                var previewUri = new Uri(previewPath, UriKind.Absolute).AbsoluteUri;
                 
                 shadows.Add(new ShadowInfo
                 {
