@@ -11,7 +11,7 @@ public interface IMagicLinkService
     /// <summary>
     /// Processes a WOW link URL.
     /// </summary>
-    /// <param name="url">The WOW link URL (e.g., wow://&lt;token&gt;)</param>
+    /// <param name="url">The WOW link URL (e.g., primal://&lt;token&gt;)</param>
     /// <returns>True if processed successfully</returns>
     Task<bool> ProcessMagicLinkAsync(string url);
 

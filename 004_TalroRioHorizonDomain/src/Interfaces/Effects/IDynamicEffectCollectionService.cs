@@ -35,6 +35,6 @@ public interface IDynamicEffectCollectionService
     /// Checks if the required data files exist.
     /// </summary>
     /// <param name="clientPath">Path to the Conquer client installation.</param>
-    /// <returns>True if all required files exist["3DEffect.dbc", "magictype.dat", "itemtype.dat", "3DSkill.dbc"].</returns>
+    /// <returns>True if all required files exist: MagicEffect.ini or MagicType.dat, Action3DEffect.ini and 3DEffect.ini.</returns>
     bool DataFilesExist(string clientPath);
 }

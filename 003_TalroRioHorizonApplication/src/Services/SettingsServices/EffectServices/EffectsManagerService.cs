@@ -8,7 +8,7 @@ namespace TalroRio.Horizon.Application.Services.SettingsServices.EffectServices;
 
 /// <summary>
 /// Service for managing effects collections by enabling or disabling predefined sets of visual effects.
-/// Consolidates effects across both 3DEffect.ini and effectRecord.dbc files.
+/// Consolidates effects across both 3DEffect.ini and 3DEffect.dbc files.
 /// </summary>
 /// <remarks>
 /// This service supports two modes of operation:
@@ -16,8 +16,8 @@ namespace TalroRio.Horizon.Application.Services.SettingsServices.EffectServices;
 /// 1. **Hardcoded Collections (Fallback)**: Uses predefined collections from EffectCollectionDefinitions.
 ///    Used when game client is not available or during initial setup.
 /// 
-/// 2. **Dynamic Collections (Preferred)**: Builds collections from actual EffectCollection.dat and 
-///    LinkEffect.dat files in the game client. Provides accurate names, parent-child relationships,
+/// 2. **Dynamic Collections (Preferred)**: Builds collections from actual MagicEffect.ini (or MagicType.dat), 
+///    Action3DEffect.ini and 3DEffect.ini files in the game client. Provides accurate names, parent-child relationships,
 ///    and true effect sections (not individual component effects).
 /// 
 /// Dynamic collections are cached after first build to minimize parsing overhead.
@@ -406,7 +406,7 @@ public class EffectsManagerService(
 
     /// <summary>
     /// Toggles a specific effect collection on or off using dual-file approach.
-    /// Consolidates effects across 3DEffect.ini and effectRecord.dbc for each collection.
+    /// Consolidates effects across 3DEffect.ini and 3DEffect.dbc for each collection.
     /// </summary>
     /// <param name="collectionName">The name of the collection to toggle (case-insensitive).</param>
     /// <param name="enabled">True to enable the collection; false to disable it.</param>
@@ -416,8 +416,8 @@ public class EffectsManagerService(
     /// </param>
     /// <returns>True if the collection was successfully toggled; otherwise false.</returns>
     /// <remarks>
-    /// When enabling a collection, effects are restored from backup in 3DEffect.ini, effectRecord.dbc and c3.wdb.
-    /// When disabling a collection, effects are removed from 3DEffect.ini, effectRecord.dbc and c3.wdb.
+    /// When enabling a collection, effects are restored from backup in 3DEffect.ini, 3DEffect.dbc and c3.wdb.
+    /// When disabling a collection, effects are removed from 3DEffect.ini, 3DEffect.dbc and c3.wdb.
     /// </remarks>
     public bool UpdateCollection(string collectionName, bool enabled, string? clientPath = null)
     {
@@ -521,7 +521,7 @@ public class EffectsManagerService(
             }
 
             // Build the set of effects currently used by ANY OTHER enabled collection, so a
-            // DISABLE never deletes an effect (or an effectRecord.dbc row) shared with a
+            // DISABLE never deletes an effect (or an 3DEffect.dbc row) shared with a
             // still-enabled collection.
             HashSet<string>? protectedEffects = null;
             // Protection applies only to a disable that has a dynamic cache. It is skipped for the
