@@ -17,8 +17,6 @@ public class BoolToHeightConverter : IValueConverter
         // Boxed bool? arrives as bool or null, so null falls through as unselected.
         if (value is bool b)
             isSelected = b;
-        else if (value is bool?)
-            isSelected = (value as bool?) == true;
 
         // Defaults
         double selectedHeight = double.NaN; // auto

@@ -14,17 +14,9 @@ public sealed class SubsetIndentConverter : IMultiValueConverter
 {
     public object Convert(IList<object> values, Type targetType, object parameter, CultureInfo culture)
     {
-        var isSubset = false;
-        var offset = 0;
+        var isSubset = values.Count > 0 && values[0] is true;
 
-        if (values.Count > 0 && values[0] is bool first)
-        {
-            isSubset = first;
-            offset = 1;
-        }
-
-        // The offset is 1 whenever isSubset is true, so this amounts to isSubset alone.
-        return (isSubset && (offset & (isSubset ? 1 : 0)) != 0)
+        return isSubset
             ? new Thickness(16, 2, 0, 2)
             : new Thickness(0, 2, 0, 2);
     }

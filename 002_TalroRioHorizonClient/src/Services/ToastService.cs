@@ -853,8 +853,7 @@ namespace TalroRio.Horizon.Client.Services
                 Console.WriteLine("ToastService: Login toast card displayed");
 
                 // Wait for the result
-                var result = await tcs.Task;
-                return result;
+                return await tcs.Task;
             }
             catch (Exception ex)
             {
@@ -943,8 +942,7 @@ namespace TalroRio.Horizon.Client.Services
                 Console.WriteLine("ToastService: Client creation toast card displayed");
 
                 // Wait for the result
-                var result = await tcs.Task;
-                return result;
+                return await tcs.Task;
             }
             catch (Exception ex)
             {
@@ -1027,8 +1025,7 @@ namespace TalroRio.Horizon.Client.Services
                 Console.WriteLine($"ToastService: Confirmation toast card displayed - {title}");
 
                 // Wait for the result
-                var result = await tcs.Task;
-                return result;
+                return await tcs.Task;
             }
             catch (Exception ex)
             {
@@ -1174,8 +1171,7 @@ namespace TalroRio.Horizon.Client.Services
                 Console.WriteLine("ToastService: Import settings toast card displayed");
 
                 // Wait for the result
-                var result = await tcs.Task;
-                return result;
+                return await tcs.Task;
             }
             catch (Exception ex)
             {

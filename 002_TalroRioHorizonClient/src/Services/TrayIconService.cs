@@ -213,8 +213,7 @@ public class TrayIconService : ITrayIconService, IDisposable
                     ? fav.ServerName
                     : $"{fav.ServerName} - {fav.AccountUsername}";
                 var favItem = new NativeMenuItem(displayName);
-                var captured = fav; // capture for closure
-                favItem.Click += (_, _) => FavoriteLaunchRequested?.Invoke(captured);
+                favItem.Click += (_, _) => FavoriteLaunchRequested?.Invoke(fav);
                 menu.Add(favItem);
             }
         }

@@ -405,8 +405,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Game
 
             try
             {
-                var favorited = await _favoritesService.ExistsAsync(server.ServerName ?? string.Empty, client.ClientKey ?? string.Empty, account?.Username);
-                IsCurrentSelectionFavorited = favorited;
+                IsCurrentSelectionFavorited = await _favoritesService.ExistsAsync(server.ServerName ?? string.Empty, client.ClientKey ?? string.Empty, account?.Username);
             }
             catch (Exception ex)
             {

@@ -296,7 +296,7 @@ public class InstallationViewModel : ViewModelBase
     private float CalculatePhaseProgress(ProgressInfo progressInfo, InstallationPhase phase)
     {
         // Calculate progress within the current phase
-        float phaseProgress = phase switch
+        return phase switch
         {
             InstallationPhase.Downloading => progressInfo.PercentComplete <= 50 ? progressInfo.PercentComplete * 2 : 100, // Assume download is roughly 50% of total
             InstallationPhase.Extracting => progressInfo.PercentComplete > 50 && progressInfo.PercentComplete <= 95 ? ((progressInfo.PercentComplete - 50) / 45) * 100 : 100, // Extraction is roughly 45% of total
@@ -304,7 +304,5 @@ public class InstallationViewModel : ViewModelBase
             InstallationPhase.Completed => 100,
             _ => progressInfo.PercentComplete
         };
-
-        return phaseProgress;
     }
 }

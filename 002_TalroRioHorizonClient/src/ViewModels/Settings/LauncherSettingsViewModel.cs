@@ -244,7 +244,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Settings
                 }
 
                 // The path is taken before the storage items are disposed.
-                var sevenZipPath = result[0].Path.LocalPath;
+                var archivePath = result[0].Path.LocalPath;
                 foreach (var file in result)
                 {
                     file.Dispose();
@@ -257,8 +257,8 @@ namespace TalroRio.Horizon.Client.ViewModels.Settings
                 }
 
                 // Same-named archives overwrite each other in the shared updates folder.
-                var tempPath = Path.Combine(updatesDir, Path.GetFileName(sevenZipPath));
-                File.Copy(sevenZipPath, tempPath, true);
+                var tempPath = Path.Combine(updatesDir, Path.GetFileName(archivePath));
+                File.Copy(archivePath, tempPath, true);
 
                 var currentVersion = GetCurrentVersion();
                 var archiveVersion = GetVersionFromArchive(tempPath);
@@ -331,8 +331,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Settings
                 }
             }
 
-            var entryVersion = Assembly.GetEntryAssembly()?.GetName().Version;
-            return entryVersion;
+            return Assembly.GetEntryAssembly()?.GetName().Version;
         }
 
         /// <summary>

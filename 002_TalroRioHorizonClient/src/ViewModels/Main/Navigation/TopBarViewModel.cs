@@ -447,8 +447,7 @@ public class TopBarViewModel : ViewModelBase
 
         try
         {
-            string path = await _updateService.DownloadUpdateAsync(updateInfo);
-            _pendingUpdatePath = path;
+            _pendingUpdatePath = await _updateService.DownloadUpdateAsync(updateInfo);
             IsUpdateReady = true;
 
             _toastService.ShowToast(
