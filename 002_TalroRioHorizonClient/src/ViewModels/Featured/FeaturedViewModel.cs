@@ -20,7 +20,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Featured;
 public class FeaturedViewModel : ViewModelBase
 {
     private readonly ILoggingService _logger;
-    private readonly INewsService _newsClient;
+    private readonly INewsService _newsService;
     private readonly IThemeService _themeService;
     private readonly Timer _autoRotateTimer;
     private int _selectedIndex;
@@ -62,9 +62,9 @@ public class FeaturedViewModel : ViewModelBase
     public ReactiveCommand<Unit, Unit> NextCommand { get; }
     public ReactiveCommand<string, Unit> OpenLinkCommand { get; }
 
-    public FeaturedViewModel(INewsService newsClient, ILoggingService logger, IThemeService themeService)
+    public FeaturedViewModel(INewsService newsService, ILoggingService logger, IThemeService themeService)
     {
-        _newsClient = newsClient;
+        _newsService = newsService;
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         _themeService = themeService;
         IsPrimalTheme = _themeService.CurrentTheme == AppTheme.PrimalOG;
@@ -99,7 +99,7 @@ public class FeaturedViewModel : ViewModelBase
     /// </summary>
     private async void LoadFeaturedItems()
     {
-        var items = await _newsClient.GetFeaturedAsync();
+        var items = await _newsService.GetFeaturedAsync();
 
         // Clearing first means a second load replaces the items rather than appending to them.
         FeaturedItems.Clear();

@@ -154,9 +154,9 @@ public class GameTypeViewModel : ViewModelBase
 
     private void UpdateActiveStates()
     {
-        foreach (GameTypeItem gameType in GameTypes)
+        foreach (GameTypeItem item in GameTypes)
         {
-            gameType.IsActive = gameType.GameType.ToLower() == _stateService.SelectedGameType?.ToLower();
+            item.IsActive = item.GameType.ToLower() == _stateService.SelectedGameType?.ToLower();
         }
     }
 

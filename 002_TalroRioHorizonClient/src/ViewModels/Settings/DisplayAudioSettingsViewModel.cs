@@ -195,7 +195,7 @@ public class DisplayAudioSettingsViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Clears the ViewModel state (e.g., when no Wrapper is selected).
+    /// Clears the ViewModel state (e.g., when no client is selected).
     /// </summary>
     public void Clear()
     {

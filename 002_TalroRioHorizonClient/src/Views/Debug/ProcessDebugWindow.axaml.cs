@@ -4,7 +4,7 @@ using TalroRio.Horizon.Domain.Interfaces;
 namespace TalroRio.Horizon.Client.Views.Debug;
 
 /// <summary>
-/// Debug window to show tracked dalamud-client processes.
+/// Debug window to show tracked game-client processes.
 /// Only available in DEBUG builds.
 /// </summary>
 public partial class ProcessDebugWindow : Window
