@@ -31,10 +31,10 @@ namespace TalroRio.Horizon.Client.ViewModels.Main
             set => this.RaiseAndSetIfChanged(ref _isPrimalTheme, value);
         }
 
-        public TopBarViewModel TopBarView { get; }
-        public MainLogoViewModel MainLogoView { get; }
-        public HomeViewModel HomeView { get; }
-        public SettingsViewModel SettingsView { get; }
+        public TopBarViewModel TopBarViewModel { get; }
+        public MainLogoViewModel MainLogoViewModel { get; }
+        public HomeViewModel HomeViewModel { get; }
+        public SettingsViewModel SettingsViewModel { get; }
         public TutorialGuideViewModel TutorialGuideViewModel { get; }
 
         public MainViewModel(
@@ -49,10 +49,10 @@ namespace TalroRio.Horizon.Client.ViewModels.Main
             _navigationService = navigationService;
             _themeService = themeService;
             
-            TopBarView = topBarViewModel;
-            MainLogoView = mainLogoViewModel;
-            HomeView = homeViewModel;
-            SettingsView = settingsViewModel;
+            TopBarViewModel = topBarViewModel;
+            MainLogoViewModel = mainLogoViewModel;
+            HomeViewModel = homeViewModel;
+            SettingsViewModel = settingsViewModel;
             TutorialGuideViewModel = tutorialGuideViewModel;
 
             // Initialize theme detection
@@ -97,7 +97,7 @@ namespace TalroRio.Horizon.Client.ViewModels.Main
         }
 
         // Navigation commands
-        public void NavigateToHome() => _navigationService.NavigateTo(HomeView);
-        public void NavigateToSettings() => _navigationService.NavigateTo(SettingsView);
+        public void NavigateToHome() => _navigationService.NavigateTo(HomeViewModel);
+        public void NavigateToSettings() => _navigationService.NavigateTo(SettingsViewModel);
     }
 }
