@@ -173,13 +173,13 @@ namespace TalroRio
         {
             Settings.GetRemotes();
             if (Settings.ClientVersion == Settings.NextClientVersion) return;
-            var p = Process.GetProcessesByName("Conquer");
-            if (p.Length > 0)
+            var gameProcesses = Process.GetProcessesByName("Conquer");
+            if (gameProcesses.Length > 0)
             {
                 UpdateLabels(statuslbl, "Cannot update while Conquer is running, Closing all Conquer processes.");
                 System.Threading.Thread.Sleep(3000);
-                foreach (var z in p)
-                    z.Kill();
+                foreach (var process in gameProcesses)
+                    process.Kill();
             }
             Settings.DownloadPath = Settings.ClientPath + "\\Temp\\Patches\\";
             if (!System.IO.Directory.Exists(Settings.DownloadPath))
@@ -202,15 +202,15 @@ namespace TalroRio
             {
                 if (System.IO.File.Exists(Settings.ClientPath + "\\ToDelete.txt"))
                 {
-                    var p = System.IO.File.ReadAllLines(Settings.ClientPath + "\\ToDelete.txt");
-                    foreach (var z in p)
+                    var pathsToDelete = System.IO.File.ReadAllLines(Settings.ClientPath + "\\ToDelete.txt");
+                    foreach (var relativePath in pathsToDelete)
                     {
-                        if (string.IsNullOrEmpty(z))
+                        if (string.IsNullOrEmpty(relativePath))
                             continue;
-                        if (System.IO.File.Exists(Settings.ClientPath + z))
-                            System.IO.File.Delete(Settings.ClientPath + z);
-                        else if (System.IO.Directory.Exists(Settings.ClientPath + z))
-                            System.IO.Directory.Delete(Settings.ClientPath + z, true);
+                        if (System.IO.File.Exists(Settings.ClientPath + relativePath))
+                            System.IO.File.Delete(Settings.ClientPath + relativePath);
+                        else if (System.IO.Directory.Exists(Settings.ClientPath + relativePath))
+                            System.IO.Directory.Delete(Settings.ClientPath + relativePath, true);
                     }
                     System.IO.File.Delete(Settings.ClientPath + "\\ToDelete.txt");
                 }

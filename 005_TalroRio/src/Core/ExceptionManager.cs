@@ -7,18 +7,18 @@ namespace TalroRio.Core
 {
     internal class ExceptionManager
     {
-        public static Logger Factory;
+        public static Logger Log;
 
         public static void Init()
         {
-            Factory = new LoggerConfiguration()
+            Log = new LoggerConfiguration()
                 .WriteTo.File(Settings.ClientPath + "Exceptions.txt")
                 .CreateLogger();
         }
 
-        public static void LogException(Exception p)
+        public static void LogException(Exception exception)
         {
-            Factory.Information(p + p.StackTrace);
+            Log.Information(exception + exception.StackTrace);
         }
     }
 }

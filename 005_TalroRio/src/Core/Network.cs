@@ -43,14 +43,14 @@ namespace TalroRio.Core
 
        
 
-        public static bool Post(string action, RestParameter[] para, out JSON json)
+        public static bool Post(string action, RestParameter[] parameters, out JSON json)
         {
             var client = new RestClient(Settings.Address);
             var request = new RestRequest(action, Method.POST);
 
-            foreach (var p in para)
+            foreach (var parameter in parameters)
             {
-                request.AddParameter(p);
+                request.AddParameter(parameter);
             }
 
             json = null;

@@ -59,20 +59,20 @@ namespace TalroRio.Core
 
         public static bool GetRemotes()
         {
-            Network.Get(ServerConfig.RemoteServerUrl, out var xdoc1);
-            if (xdoc1 == null) return false;
+            Network.Get(ServerConfig.RemoteServerUrl, out var remoteVersionXml);
+            if (remoteVersionXml == null) return false;
 
-            LatestClientVersion = Convert.ToInt32(xdoc1.DocumentElement?.SelectSingleNode("LatestGameVersion")?.InnerText);
-            LatestLauncherVersion = Convert.ToInt32(xdoc1.DocumentElement?.SelectSingleNode("LatestLauncherVersion")?.InnerText);
-            LatestUpdaterVersion = Convert.ToInt32(xdoc1.DocumentElement?.SelectSingleNode("LatestUpdaterVersion")?.InnerText);
-            PublicClientAddress = xdoc1.DocumentElement?.SelectSingleNode("PublicGameServer")?.InnerText;
-            PublicLauncherAddress = xdoc1.DocumentElement?.SelectSingleNode("PublicLauncherServer")?.InnerText;
-            PublicPatchAddress = xdoc1.DocumentElement?.SelectSingleNode("PublicPatchServer")?.InnerText;
-            NextLauncherHash = xdoc1.DocumentElement?.SelectSingleNode("LatestLauncherHash")?.InnerText;
-            NextLauncherVersion = Convert.ToInt32(xdoc1.DocumentElement?.SelectSingleNode("NextLauncherVersion")?.InnerText);
-            NextClientVersion = Convert.ToInt32(xdoc1.DocumentElement?.SelectSingleNode("NextGameVersion")?.InnerText);
-            NextClientHash = xdoc1.DocumentElement?.SelectSingleNode("LatestGameHash")?.InnerText;
-            NextClientSize = Convert.ToInt64(xdoc1.DocumentElement?.SelectSingleNode("LatestGameSize")?.InnerText);
+            LatestClientVersion = Convert.ToInt32(remoteVersionXml.DocumentElement?.SelectSingleNode("LatestGameVersion")?.InnerText);
+            LatestLauncherVersion = Convert.ToInt32(remoteVersionXml.DocumentElement?.SelectSingleNode("LatestLauncherVersion")?.InnerText);
+            LatestUpdaterVersion = Convert.ToInt32(remoteVersionXml.DocumentElement?.SelectSingleNode("LatestUpdaterVersion")?.InnerText);
+            PublicClientAddress = remoteVersionXml.DocumentElement?.SelectSingleNode("PublicGameServer")?.InnerText;
+            PublicLauncherAddress = remoteVersionXml.DocumentElement?.SelectSingleNode("PublicLauncherServer")?.InnerText;
+            PublicPatchAddress = remoteVersionXml.DocumentElement?.SelectSingleNode("PublicPatchServer")?.InnerText;
+            NextLauncherHash = remoteVersionXml.DocumentElement?.SelectSingleNode("LatestLauncherHash")?.InnerText;
+            NextLauncherVersion = Convert.ToInt32(remoteVersionXml.DocumentElement?.SelectSingleNode("NextLauncherVersion")?.InnerText);
+            NextClientVersion = Convert.ToInt32(remoteVersionXml.DocumentElement?.SelectSingleNode("NextGameVersion")?.InnerText);
+            NextClientHash = remoteVersionXml.DocumentElement?.SelectSingleNode("LatestGameHash")?.InnerText;
+            NextClientSize = Convert.ToInt64(remoteVersionXml.DocumentElement?.SelectSingleNode("LatestGameSize")?.InnerText);
             return true;
         }
 
@@ -86,12 +86,12 @@ namespace TalroRio.Core
 
             Security.RemoveSecurity(fi.FullName);
 
-            var xdoc1 = new XmlDocument();
-            xdoc1.Load(fi.FullName);
+            var localVersionXml = new XmlDocument();
+            localVersionXml.Load(fi.FullName);
 
-            ClientVersion = Convert.ToInt32(xdoc1.DocumentElement?.SelectSingleNode("LatestGameVersion")?.InnerText);
-            LauncherVersion = Convert.ToInt32(xdoc1.DocumentElement?.SelectSingleNode("LatestLauncherVersion")?.InnerText);
-            UpdaterVersion = Convert.ToInt32(xdoc1.DocumentElement?.SelectSingleNode("LatestUpdaterVersion")?.InnerText);
+            ClientVersion = Convert.ToInt32(localVersionXml.DocumentElement?.SelectSingleNode("LatestGameVersion")?.InnerText);
+            LauncherVersion = Convert.ToInt32(localVersionXml.DocumentElement?.SelectSingleNode("LatestLauncherVersion")?.InnerText);
+            UpdaterVersion = Convert.ToInt32(localVersionXml.DocumentElement?.SelectSingleNode("LatestUpdaterVersion")?.InnerText);
 
             return true;
         }
