@@ -10,11 +10,11 @@ command -v aplay >/dev/null || need+=(alsa-utils)
 command -v curl >/dev/null || need+=(curl)
 [ -n "${DISPLAY:-}" ] || command -v xvfb-run >/dev/null || need+=(xvfb xauth)
 if [ ${#need[@]} -gt 0 ]; then apt-get update -qq && apt-get install -y -qq "${need[@]}" >/dev/null; fi
-dotnet build -v q --nologo "-clp:ErrorsOnly;NoSummary" 005_TalroRio/TalroRio.Horizon.Client.Desktop.csproj
+dotnet build -v q --nologo "-clp:ErrorsOnly;NoSummary" TalroRio/TalroRio.Horizon.Client.Desktop.csproj
 dotnet build -v q --nologo "-clp:ErrorsOnly;NoSummary" stubs/PortalServer/PortalServer.csproj
 dotnet stubs/PortalServer/bin/Debug/net10.0/PortalServer.dll --port 5080 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
 until curl -sf http://127.0.0.1:5080/softinfo.txt >/dev/null; do sleep 0.5; done
-launcher=005_TalroRio/bin/Debug/net10.0/TalroRio.Horizon.Client.Desktop
+launcher=TalroRio/bin/Debug/net10.0/TalroRio.Horizon.Client.Desktop
 if [ -n "${DISPLAY:-}" ]; then "$launcher" "$@"; else xvfb-run -a -s "-screen 0 1600x1000x24" "$launcher" "$@"; fi

@@ -50,7 +50,7 @@ public sealed class StandIn : IDisposable
         Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(home, ".config")).FullName);
         var configuration = new ConfigurationBuilder()
-            .AddJsonFile(Path.Combine(Root, "005_TalroRio/src/Horizon/Client/Desktop/appsettings.json"))
+            .AddJsonFile(Path.Combine(Root, "TalroRio/src/Horizon/Client/Desktop/appsettings.json"))
             .AddInMemoryCollection(new Dictionary<string, string?> { ["CmsBaseUrl"] = BaseUrl, ["DownloadsBaseUrl"] = BaseUrl })
             .Build();
         var services = new ServiceCollection().AddSingleton<IConfiguration>(configuration).AddKeyedSingleton("args", Array.Empty<string>());

@@ -36,7 +36,7 @@ public class ClientRulesTests
     [AvaloniaFact]
     public void FilePathToBitmap_TakesPathsAndFileAddresses()
     {
-        var png = Path.Combine(StandIn.Root, "002_TalroRioHorizonClient/src/Assets/Images/cog.png");
+        var png = Path.Combine(StandIn.Root, "TalroRio.Horizon.Client/src/Assets/Images/cog.png");
         var converter = new FilePathToBitmapConverter();
 
         Assert.NotNull(Convert(converter, png));
