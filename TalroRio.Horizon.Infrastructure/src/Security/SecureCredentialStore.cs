@@ -835,9 +835,10 @@ public class SecureCredentialStore : ICredentialStore
         try
         {
             // The key depends on the machine name, user name, OS version string and the first
-            // active non-loopback adapter's MAC. A change to any of them, for example an OS update
-            // or a different adapter coming up first, gives a different key, and existing entries
-            // then fail to decrypt.
+            // active non-loopback adapter's MAC. The last two are kept beside the salt as they
+            // stood at the first start, so an OS update or a different adapter coming up first
+            // keeps the key; a new machine or user name gives a different key, and existing
+            // entries then fail to decrypt.
             var machineId = Environment.MachineName;
             var userName = Environment.UserName;
             var osDescription = Environment.OSVersion.ToString();
@@ -848,7 +849,13 @@ public class SecureCredentialStore : ICredentialStore
                 .Select(nic => nic.GetPhysicalAddress().ToString())
                 .FirstOrDefault() ?? string.Empty;
 
-            var combinedIdentity = $"{machineId}|{userName}|{osDescription}|{macAddress}";
+            var identityPath = _saltFilePath + ".id";
+            if (!System.IO.File.Exists(identityPath))
+            {
+                System.IO.File.WriteAllText(identityPath, $"{osDescription}|{macAddress}");
+            }
+
+            var combinedIdentity = $"{machineId}|{userName}|{System.IO.File.ReadAllText(identityPath)}";
 
             // PBKDF2 with SHA-256 and 100000 iterations. Changing the iteration count, hash or
             // salt changes the key just as an identity change does.
